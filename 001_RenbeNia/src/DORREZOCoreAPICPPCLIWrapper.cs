@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using RenbeNia.CommonCoreTypes;
 using System.Runtime.InteropServices;
 
@@ -16,6 +17,18 @@ namespace RenbeNia
         bool mProperlyInitialized;
 
 #region Constructor and Dispose
+        /// <summary>
+        /// Creates the core in its 72-byte block and hands it the start arguments.
+        /// </summary>
+        public unsafe DORREZOCoreAPICPPCLIWrapper(List<string> theArguments)
+        {
+            dorrezo.DORREZOCoreAPI* coreAPI = (dorrezo.DORREZOCoreAPI*)Module1.@new(72u);
+            Module1.CreateCoreAPI(coreAPI, theArguments == null ? null : theArguments.ToArray());
+            mNativeCoreAPI = coreAPI;
+            mProperlyInitialized = true;
+            GC.KeepAlive(this);
+        }
+
         /// <summary>
         /// Destroys the core first and frees its 72-byte block second, so the core can tear down
         /// before its memory is released. Nulling the pointer makes a second call do nothing.
@@ -139,6 +152,93 @@ namespace RenbeNia
             }
             GC.KeepAlive(this);
         }//end GetLatestVersionOfSoftware
+
+        //------------------------------------------------------    
+        //names the VNC client library the core was built with
+        public unsafe VNCClientLibraryInfo GetVNCClientLibraryInfo()
+        {
+            VNCClientLibraryInfo info = new VNCClientLibraryInfo();
+            if (mProperlyInitialized)
+            {
+                dorrezo.EStatusType status;
+                string library = Module1.CoreGetVNCClientLibrary(mNativeCoreAPI, out status);
+                info = new VNCClientLibraryInfo(((EnumStatusFromCore)status).ToString(), library);
+            }
+            GC.KeepAlive(this);
+            return info;
+        }//end GetVNCClientLibraryInfo
+
+        //------------------------------------------------------    
+        //returns true when the core starts opening a client for the device, false when it has one
+        public unsafe bool OpenDeviceClient(int theDeviceClientID, string theHostNameOrIP, string theHostNameTag)
+        {
+            bool opening = false;
+            if (mProperlyInitialized)
+            {
+                opening = Module1.CoreOpenDeviceClient(mNativeCoreAPI, theDeviceClientID, theHostNameOrIP, theHostNameTag);
+            }
+            GC.KeepAlive(this);
+            return opening;
+        }//end OpenDeviceClient
+
+        //------------------------------------------------------    
+        public unsafe bool ConnectToVNCDevice(int theDeviceClientID, int thePort, string thePassword)
+        {
+            bool started = false;
+            if (mProperlyInitialized)
+            {
+                started = Module1.CoreConnectToVNCDevice(mNativeCoreAPI, theDeviceClientID, thePort, thePassword);
+            }
+            GC.KeepAlive(this);
+            return started;
+        }//end ConnectToVNCDevice
+
+        //------------------------------------------------------    
+        //takes the core's oldest message: a ViewerCoreDispatch for open, connect and disconnect,
+        //else the event arguments it carries; null when none is waiting
+        public unsafe object GetNextMessageFromCore()
+        {
+            object message = null;
+            // The message timer may tick once more after Dispose has freed the core.
+            if (mProperlyInitialized && mNativeCoreAPI != null)
+            {
+                dorrezo.CoreMessage coreMessage = Module1.CoreGetNextMessage(mNativeCoreAPI);
+                if (coreMessage != null)
+                {
+                    message = ConvertCoreMessage(coreMessage);
+                    Module1.CoreReleaseMessage(mNativeCoreAPI, coreMessage);
+                }
+            }
+            GC.KeepAlive(this);
+            return message;
+        }//end GetNextMessageFromCore
+
+        //------------------------------------------------------    
+        static unsafe object ConvertCoreMessage(dorrezo.CoreMessage theMessage)
+        {
+            EnumMessageFromCoreType type = (EnumMessageFromCoreType)theMessage.mType;
+            switch (type)
+            {
+                case EnumMessageFromCoreType.OPEN_CLIENT_RESPONSE:
+                case EnumMessageFromCoreType.CONNECT_RESPONSE:
+                case EnumMessageFromCoreType.DEVICE_DISCONNECTED:
+                    ViewerCoreDispatch dispatch = new ViewerCoreDispatch(theMessage.mDeviceID, type);
+                    dispatch.connectionID = theMessage.mConnectionID;
+                    dispatch.status = (EnumStatusFromCore)theMessage.mStatus;
+                    dispatch.isConnected = type == EnumMessageFromCoreType.CONNECT_RESPONSE && dispatch.status == EnumStatusFromCore.SUCCESS;
+                    dispatch.resolvedHostName = theMessage.mHostName;
+                    dispatch.resolvedIPAddress = theMessage.mIPAddress;
+                    return dispatch;
+                case EnumMessageFromCoreType.FRAME_BUFFER_RESIZED:
+                    return new FrameBufferChangedArgs(theMessage.mDeviceID, theMessage.mWidth, theMessage.mHeight);
+                case EnumMessageFromCoreType.FRAME_BUFFER_UPDATED:
+                    byte[] pixels = null;
+                    ConvertNativeByteArrayToManagedArray(theMessage.mPixels, theMessage.mPixelLength, ref pixels);
+                    return new FrameBufferPartialUpdateArgs(theMessage.mDeviceID, theMessage.mX, theMessage.mY, theMessage.mWidth, theMessage.mHeight, pixels);
+                default:
+                    return null;
+            }
+        }//end ConvertCoreMessage
 
 #endregion //public methods
 

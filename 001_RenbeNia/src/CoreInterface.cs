@@ -1,0 +1,155 @@
+using System;
+using System.Collections.Generic;
+using RenbeNia.CommonCoreTypes;
+
+namespace RenbeNia
+{
+    /// <summary>
+    /// Handlers of the core's events take their arguments object alone.
+    /// </summary>
+    public delegate void CoreEventHandler<TArgs>(TArgs theArgs) where TArgs : EventArgs;
+
+    /// <summary>
+    /// The viewer's face of the core: calls take the viewer's device id, and the events are raised
+    /// by the MessageTimer, off the UI thread.
+    /// </summary>
+    public class CoreInterface
+    {
+        DORREZOCoreAPICPPCLIWrapper mCoreWrapper;
+        /// <summary>
+        /// The connection id the core reported for each device id.
+        /// </summary>
+        Dictionary<int, int> mConnectionIDs = new Dictionary<int, int>();
+
+        public event CoreEventHandler<OpenClientRespArgs> OnOpenClientResponse;
+        public event CoreEventHandler<ConnectionRespArgs> OnConnectToDeviceResponse;
+        public event CoreEventHandler<FrameBufferChangedArgs> OnImageChanged;
+        public event CoreEventHandler<FrameBufferPartialUpdateArgs> OnImagePartialUpdate;
+        public event CoreEventHandler<DeviceDisconnectedEventArgs> mDeviceDisconnectedEvent;
+
+        public CoreInterface(DORREZOCoreAPICPPCLIWrapper theCoreWrapper)
+        {
+            mCoreWrapper = theCoreWrapper;
+        }
+
+#region Connections
+        //------------------------------------------------------    
+        //true when the core starts opening the device's client (OnOpenClientResponse follows),
+        //false when that client is open already and ConnectToDevice may follow at once
+        public bool OpenDeviceHost(int theDeviceID, string theHostNameOrIP, string theHostNameTag)
+        {
+            return mCoreWrapper.OpenDeviceClient(theDeviceID, theHostNameOrIP, theHostNameTag);
+        }//end OpenDeviceHost
+
+        //------------------------------------------------------    
+        public bool ConnectToDevice(int theDeviceID, int thePort, string thePassword)
+        {
+            return mCoreWrapper.ConnectToVNCDevice(theDeviceID, thePort, thePassword);
+        }//end ConnectToDevice
+
+        //------------------------------------------------------    
+        public void CloseDeviceConnection(int theDeviceID)
+        {
+            int connectionID;
+            if (TryGetConnectionID(theDeviceID, out connectionID))
+            {
+                mCoreWrapper.DisconnectFromVNCDevice(connectionID);
+            }
+        }//end CloseDeviceConnection
+
+        //------------------------------------------------------    
+        public void SendMouseButtonEventToCore(int theDeviceID, int theButtonMask, int x, int y)
+        {
+            int connectionID;
+            if (TryGetConnectionID(theDeviceID, out connectionID))
+            {
+                mCoreWrapper.SendPointerEvent(connectionID, theButtonMask, x, y);
+            }
+        }//end SendMouseButtonEventToCore
+
+        //------------------------------------------------------    
+        public void SendKeyEventToCore(int theDeviceID, int theKey, bool theIsKeyDown)
+        {
+            int connectionID;
+            if (TryGetConnectionID(theDeviceID, out connectionID))
+            {
+                mCoreWrapper.SendKeyEvent(connectionID, theKey, theIsKeyDown);
+            }
+        }//end SendKeyEventToCore
+
+        //------------------------------------------------------    
+        //splits "host:port"; a bare host leaves the port at 0
+        public void ParseConnectionString(string theConnectionString, ref string theHostName, ref int thePort)
+        {
+            string text = (theConnectionString ?? "").Trim();
+            int colon = text.LastIndexOf(':');
+            int port;
+            if (colon > 0 && colon == text.IndexOf(':') && int.TryParse(text.Substring(colon + 1), out port))
+            {
+                theHostName = text.Substring(0, colon);
+                thePort = port;
+            }
+            else
+            {
+                theHostName = text;
+                thePort = 0;
+            }
+        }//end ParseConnectionString
+
+        //------------------------------------------------------    
+        public VNCClientLibraryInfo GetVNCClientLibraryInfo()
+        {
+            return mCoreWrapper.GetVNCClientLibraryInfo();
+        }//end GetVNCClientLibraryInfo
+
+        //------------------------------------------------------    
+        bool TryGetConnectionID(int theDeviceID, out int theConnectionID)
+        {
+            lock (mConnectionIDs)
+            {
+                return mConnectionIDs.TryGetValue(theDeviceID, out theConnectionID);
+            }
+        }//end TryGetConnectionID
+#endregion //Connections
+
+#region Raising events
+        //------------------------------------------------------    
+        //called by the MessageTimer with each message it takes from the core
+        internal void RaiseCoreEvent(object theMessage)
+        {
+            ViewerCoreDispatch dispatch = theMessage as ViewerCoreDispatch;
+            if (dispatch != null)
+            {
+                lock (mConnectionIDs)
+                {
+                    mConnectionIDs[dispatch.deviceClientID] = dispatch.connectionID;
+                }
+                switch (dispatch.messageType)
+                {
+                    case EnumMessageFromCoreType.OPEN_CLIENT_RESPONSE:
+                        OnOpenClientResponse?.Invoke(new OpenClientRespArgs(dispatch.deviceClientID, dispatch.status));
+                        break;
+                    case EnumMessageFromCoreType.CONNECT_RESPONSE:
+                        OnConnectToDeviceResponse?.Invoke(new ConnectionRespArgs(dispatch.deviceClientID, dispatch.connectionID, dispatch.status, dispatch.resolvedHostName, dispatch.resolvedIPAddress));
+                        break;
+                    case EnumMessageFromCoreType.DEVICE_DISCONNECTED:
+                        // A close the viewer asked for carries the status it was asked with.
+                        EnumDisconnectReason reason = dispatch.status == EnumStatusFromCore.SUCCESS ? EnumDisconnectReason.DISCONNECTED_BY_REQUEST : EnumDisconnectReason.DISCONNECTED_DUE_TO_TIMEOUT;
+                        mDeviceDisconnectedEvent?.Invoke(new DeviceDisconnectedEventArgs(dispatch.deviceClientID, reason));
+                        break;
+                }
+            }
+            else if (theMessage is FrameBufferChangedArgs)
+            {
+                OnImageChanged?.Invoke((FrameBufferChangedArgs)theMessage);
+            }
+            else if (theMessage is FrameBufferPartialUpdateArgs)
+            {
+                OnImagePartialUpdate?.Invoke((FrameBufferPartialUpdateArgs)theMessage);
+            }
+        }//end RaiseCoreEvent
+#endregion //Raising events
+
+    }//end class CoreInterface
+
+}//end namespace RenbeNia
