@@ -1,0 +1,145 @@
+using System;
+using System.Threading;
+using Xunit;
+
+namespace RenbeNia.Tests
+{
+    public class ConnectionTests
+    {
+        [Fact]
+        public void ConnectShowsTheDeviceScreen()
+        {
+            using (Device aDevice = new Device(11))
+            using (CoreEvents aCore = new CoreEvents())
+            {
+                aDevice.X("xsetroot", "-solid #336699");
+                ConnectionRespArgs aResponse = aCore.Connect(1, aDevice.mPort, null);
+                Assert.True(aResponse.IsConnected);
+                Assert.Equal("127.0.0.1", aResponse.ResolvedIPAddress);
+                FrameBufferChangedArgs aSize = aCore.Next<FrameBufferChangedArgs>();
+                Assert.Equal(1, aSize.DeviceID);
+                Assert.Equal(800, aSize.Width);
+                Assert.Equal(480, aSize.Height);
+                FrameBufferPartialUpdateArgs anUpdate = aCore.Next<FrameBufferPartialUpdateArgs>(a => a.Width * a.Height > 1);
+                Assert.Equal(anUpdate.Width * anUpdate.Height * 3, anUpdate.PixelData.Length);
+                int aMiddle = (anUpdate.Height / 2 * anUpdate.Width + anUpdate.Width / 2) * 3;
+                Assert.Equal(new byte[] { 0x33, 0x66, 0x99 }, new[] { anUpdate.PixelData[aMiddle], anUpdate.PixelData[aMiddle + 1], anUpdate.PixelData[aMiddle + 2] });
+
+                // The client is open now, so a second open asks the caller to connect at once.
+                Assert.False(aCore.mCore.OpenDeviceHost(1, "127.0.0.1", "device1"));
+            }
+        }
+
+        [Fact]
+        public void PasswordIsAskedForAndChecked()
+        {
+            using (Device aDevice = new Device(12, "secret"))
+            using (CoreEvents aCore = new CoreEvents())
+            {
+                ConnectionRespArgs aMissing = aCore.Connect(1, aDevice.mPort, null);
+                Assert.False(aMissing.IsConnected);
+                Assert.Equal(EnumStatusFromCore.STATUS_INVALID_PASSWORD, aMissing.ConnectionStatusDetail);
+
+                ConnectionRespArgs aWrong = aCore.Connect(1, aDevice.mPort, "wrong");
+                Assert.False(aWrong.IsConnected);
+                Assert.Equal(EnumStatusFromCore.STATUS_INVALID_PASSWORD, aWrong.ConnectionStatusDetail);
+
+                Assert.True(aCore.Connect(1, aDevice.mPort, "secret").IsConnected);
+            }
+        }
+
+        [Fact]
+        public void TooManyTriesIsReportedAsAttemptTimeout()
+        {
+            Environment.SetEnvironmentVariable("XVNC_OPTIONS", "-BlacklistThreshold 2 -BlacklistTimeout 60");
+            try
+            {
+                using (Device aDevice = new Device(13, "secret"))
+                using (CoreEvents aCore = new CoreEvents())
+                {
+                    Assert.Equal(EnumStatusFromCore.STATUS_INVALID_PASSWORD, aCore.Connect(1, aDevice.mPort, "wrong").ConnectionStatusDetail);
+                    Assert.Equal(EnumStatusFromCore.STATUS_PASSWORD_ATTEMPT_TIMEOUT, aCore.Connect(1, aDevice.mPort, "secret").ConnectionStatusDetail);
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XVNC_OPTIONS", null);
+            }
+        }
+
+        [Fact]
+        public void PointerAndKeyEventsReachTheDevice()
+        {
+            using (Device aDevice = new Device(14))
+            using (CoreEvents aCore = new CoreEvents())
+            {
+                Assert.True(aCore.Connect(1, aDevice.mPort, null).IsConnected);
+                aCore.mCore.SendMouseButtonEventToCore(1, 0, 123, 234);
+                Assert.True(WaitFor(() => aDevice.X("xdotool", "getmouselocation").StartsWith("x:123 y:234 ")));
+
+                string aKeyboard = "\"TigerVNC keyboard\"";
+                Assert.DoesNotContain("=down", aDevice.X("xinput", "query-state " + aKeyboard));
+                aCore.mCore.SendKeyEventToCore(1, 0x61, true);   // the X keysym of 'a'
+                Assert.True(WaitFor(() => aDevice.X("xinput", "query-state " + aKeyboard).Contains("=down")));
+                aCore.mCore.SendKeyEventToCore(1, 0x61, false);
+                Assert.True(WaitFor(() => !aDevice.X("xinput", "query-state " + aKeyboard).Contains("=down")));
+            }
+        }
+
+        [Fact]
+        public void DisconnectsSayWhetherTheyWereAskedFor()
+        {
+            using (Device aDevice = new Device(15))
+            using (CoreEvents aCore = new CoreEvents())
+            {
+                Assert.True(aCore.Connect(1, aDevice.mPort, null).IsConnected);
+                aCore.mCore.CloseDeviceConnection(1);
+                Assert.NotEqual(EnumDisconnectReason.DISCONNECTED_DUE_TO_TIMEOUT, aCore.Next<DeviceDisconnectedEventArgs>().Reason);
+
+                Assert.True(aCore.Connect(1, aDevice.mPort, null).IsConnected);
+                aDevice.Kill();
+                DeviceDisconnectedEventArgs aLost = aCore.Next<DeviceDisconnectedEventArgs>();
+                Assert.Equal(1, aLost.DeviceID);
+                Assert.Equal(EnumDisconnectReason.DISCONNECTED_DUE_TO_TIMEOUT, aLost.Reason);
+            }
+        }
+
+        [Fact]
+        public void UnreachableDeviceFailsAsAConnectingError()
+        {
+            using (CoreEvents aCore = new CoreEvents())
+            {
+                ConnectionRespArgs aResponse = aCore.Connect(1, 5999, null);
+                Assert.False(aResponse.IsConnected);
+                Assert.Equal(EnumStatusFromCore.AUTHENTICATION_FAILED, aResponse.ConnectionStatusDetail);
+            }
+        }
+
+        [Fact]
+        public void ParseConnectionStringSplitsOffThePort()
+        {
+            using (CoreEvents aCore = new CoreEvents())
+            {
+                string aHost = null;
+                int aPort = -1;
+                aCore.mCore.ParseConnectionString("device.local:5901", ref aHost, ref aPort);
+                Assert.Equal("device.local", aHost);
+                Assert.Equal(5901, aPort);
+                aCore.mCore.ParseConnectionString("10.1.2.3", ref aHost, ref aPort);
+                Assert.Equal("10.1.2.3", aHost);
+                Assert.Equal(0, aPort);
+            }
+        }
+
+        static bool WaitFor(Func<bool> theCondition)
+        {
+            for (int i = 0; i < 50; i++)
+            {
+                if (theCondition()) { return true; }
+                Thread.Sleep(100);
+            }
+            return false;
+        }
+    }//end class ConnectionTests
+
+}//end namespace RenbeNia.Tests
