@@ -26,6 +26,10 @@ namespace RenbeNia
         public event CoreEventHandler<FrameBufferChangedArgs> OnImageChanged;
         public event CoreEventHandler<FrameBufferPartialUpdateArgs> OnImagePartialUpdate;
         public event CoreEventHandler<DeviceDisconnectedEventArgs> mDeviceDisconnectedEvent;
+        public event CoreEventHandler<ServiceAddArgs> mLQServiceAddedEvent;
+        public event CoreEventHandler<ServiceArgs> mLQServiceRemovedEvent;
+        public event CoreEventHandler<DiscoveryArgs> mDiscoveryActivationChangedEvent;
+        public event CoreEventHandler<VersionStatusArgs> mVersionStatusCheckedEvent;
 
         public CoreInterface(DORREZOCoreAPICPPCLIWrapper theCoreWrapper)
         {
@@ -112,6 +116,30 @@ namespace RenbeNia
         }//end TryGetConnectionID
 #endregion //Connections
 
+#region Discovery and version
+        //------------------------------------------------------    
+        //mDiscoveryActivationChangedEvent follows, then a mLQServiceAddedEvent for each device found
+        public void DiscoverLabQuestDevices()
+        {
+            mCoreWrapper.StartingBrowsingForLabQuestServices();
+        }//end DiscoverLabQuestDevices
+
+        //------------------------------------------------------    
+        //mDiscoveryActivationChangedEvent follows with DISCOVERY_NOT_ACTIVE
+        public void DisableLabQuestDevicesDiscovery()
+        {
+            mCoreWrapper.DisableLabQuestDiscovery();
+        }//end DisableLabQuestDevicesDiscovery
+
+        //------------------------------------------------------    
+        //mVersionStatusCheckedEvent follows
+        public void DoLatestVersionCheck(string theVersion, string theBuild, int theOSMajor, int theOSMinor)
+        {
+            mCoreWrapper.SetSoftwareVersion(theVersion, theBuild, theOSMajor, theOSMinor);
+            mCoreWrapper.GetLatestVersionOfSoftware();
+        }//end DoLatestVersionCheck
+#endregion //Discovery and version
+
 #region Raising events
         //------------------------------------------------------    
         //called by the MessageTimer with each message it takes from the core
@@ -146,6 +174,22 @@ namespace RenbeNia
             else if (theMessage is FrameBufferPartialUpdateArgs)
             {
                 OnImagePartialUpdate?.Invoke((FrameBufferPartialUpdateArgs)theMessage);
+            }
+            else if (theMessage is ServiceAddArgs)
+            {
+                mLQServiceAddedEvent?.Invoke((ServiceAddArgs)theMessage);
+            }
+            else if (theMessage is ServiceArgs)
+            {
+                mLQServiceRemovedEvent?.Invoke((ServiceArgs)theMessage);
+            }
+            else if (theMessage is DiscoveryArgs)
+            {
+                mDiscoveryActivationChangedEvent?.Invoke((DiscoveryArgs)theMessage);
+            }
+            else if (theMessage is VersionStatusArgs)
+            {
+                mVersionStatusCheckedEvent?.Invoke((VersionStatusArgs)theMessage);
             }
         }//end RaiseCoreEvent
 #endregion //Raising events

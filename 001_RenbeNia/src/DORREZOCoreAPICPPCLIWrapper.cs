@@ -143,6 +143,17 @@ namespace RenbeNia
         }//end SendKeyEvent
 
         //------------------------------------------------------    
+        //tells the core the version the next GetLatestVersionOfSoftware compares against
+        public unsafe void SetSoftwareVersion(string theVersion, string theBuild, int theOSMajor, int theOSMinor)
+        {
+            if (mProperlyInitialized)
+            {
+                Module1.CoreSetSoftwareVersion(mNativeCoreAPI, theVersion, theBuild, theOSMajor, theOSMinor);
+            }
+            GC.KeepAlive(this);
+        }//end SetSoftwareVersion
+
+        //------------------------------------------------------    
         //asks the core whether a new version of the software is available
         public unsafe void GetLatestVersionOfSoftware()
         {
@@ -235,6 +246,14 @@ namespace RenbeNia
                     byte[] pixels = null;
                     ConvertNativeByteArrayToManagedArray(theMessage.mPixels, theMessage.mPixelLength, ref pixels);
                     return new FrameBufferPartialUpdateArgs(theMessage.mDeviceID, theMessage.mX, theMessage.mY, theMessage.mWidth, theMessage.mHeight, pixels);
+                case EnumMessageFromCoreType.SERVICE_ADDED:
+                    return new ServiceAddArgs(theMessage.mHostName, theMessage.mIPAddress, theMessage.mPort);
+                case EnumMessageFromCoreType.SERVICE_REMOVED:
+                    return new ServiceArgs(theMessage.mHostName);
+                case EnumMessageFromCoreType.DISCOVERY_STATUS_CHANGED:
+                    return new DiscoveryArgs(theMessage.mDiscoveryActive ? EnumDiscoveryStatus.DISCOVERY_ACTIVE : EnumDiscoveryStatus.DISCOVERY_NOT_ACTIVE);
+                case EnumMessageFromCoreType.VERSION_STATUS:
+                    return new VersionStatusArgs((EnumVersionStatus)theMessage.mVersionStatus, theMessage.mVersion, theMessage.mBuild, theMessage.mDownloadURL);
                 default:
                     return null;
             }

@@ -142,6 +142,10 @@ namespace RenbeNia.Tests
             mCore.OnImageChanged += mEvents.Add;
             mCore.OnImagePartialUpdate += mEvents.Add;
             mCore.mDeviceDisconnectedEvent += mEvents.Add;
+            mCore.mLQServiceAddedEvent += mEvents.Add;
+            mCore.mLQServiceRemovedEvent += mEvents.Add;
+            mCore.mDiscoveryActivationChangedEvent += mEvents.Add;
+            mCore.mVersionStatusCheckedEvent += mEvents.Add;
         }
 
         /// <summary>
