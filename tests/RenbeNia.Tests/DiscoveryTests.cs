@@ -1,0 +1,54 @@
+using System.IO;
+using Xunit;
+
+namespace RenbeNia.Tests
+{
+    public class DiscoveryTests
+    {
+        static Child Advertise(string theName, int thePort)
+        {
+            return new Child("/usr/bin/python3", Path.Combine(Child.RepoRoot, "stubs/device/advertise.py") + " " + theName + " " + thePort);
+        }
+
+        [Fact]
+        public void AdvertisedDeviceIsFoundAndFoundAgainAfterARefresh()
+        {
+            using (Child anAdvertiser = Advertise("bench-one", 5921))
+            using (CoreEvents aCore = new CoreEvents())
+            {
+                aCore.mCore.DiscoverLabQuestDevices();
+                Assert.Equal(EnumDiscoveryStatus.DISCOVERY_ACTIVE, aCore.Next<DiscoveryArgs>().StateOfDiscoveryActivation);
+                ServiceAddArgs aFound = aCore.Next<ServiceAddArgs>();
+                Assert.Equal("bench-one", aFound.Hostname);
+                Assert.Equal("127.0.0.1", aFound.IPAddress);
+                Assert.Equal("5921", aFound.Port);
+
+                // DiscoveryRefresh: a stop, then a start once DISCOVERY_NOT_ACTIVE is reported.
+                aCore.mCore.DisableLabQuestDevicesDiscovery();
+                Assert.Equal(EnumDiscoveryStatus.DISCOVERY_NOT_ACTIVE, aCore.Next<DiscoveryArgs>().StateOfDiscoveryActivation);
+                aCore.mCore.DiscoverLabQuestDevices();
+                Assert.Equal("bench-one", aCore.Next<ServiceAddArgs>().Hostname);
+            }
+        }
+
+        [Fact]
+        public void DeviceThatSaysGoodbyeOrFallsSilentIsRemoved()
+        {
+            using (Child aLeaving = Advertise("bench-leaving", 5922))
+            using (Child aSilent = Advertise("bench-silent", 5923))
+            using (CoreEvents aCore = new CoreEvents())
+            {
+                aCore.mCore.DiscoverLabQuestDevices();
+                aCore.Next<ServiceAddArgs>(a => a.Hostname == "bench-leaving");
+                aCore.Next<ServiceAddArgs>(a => a.Hostname == "bench-silent");
+
+                aLeaving.Terminate();
+                Assert.Equal("bench-leaving", aCore.Next<ServiceArgs>(a => !(a is ServiceAddArgs)).Hostname);
+
+                aSilent.Kill();
+                Assert.Equal("bench-silent", aCore.Next<ServiceArgs>(a => !(a is ServiceAddArgs)).Hostname);
+            }
+        }
+    }//end class DiscoveryTests
+
+}//end namespace RenbeNia.Tests
