@@ -151,9 +151,9 @@ namespace GarteTro
         // Standard Zoom animation
         public static void Zoom(FrameworkElement ele, Point origin, EnumZoomDirections zoomDirection, EventHandler onCompleted = null)
         {
-            // Away grows from 0.20 to 1.0. Every other direction shrinks from 1.0 to 0.20.
+            // ZoomIn grows from 0.20 to 1.0. ZoomOut shrinks from 1.0 to 0.20.
             double startScaleFactor = 0, endScaleFactor = 0;
-            if (zoomDirection == EnumZoomDirections.Away)
+            if (zoomDirection == EnumZoomDirections.ZoomIn)
             {
                 startScaleFactor = ZOOM_ANIMATION_ENDING_SCALE_;
                 endScaleFactor = 1.0;

@@ -34,6 +34,11 @@ namespace GarteTro
         /// <summary>
         /// A problem in during the attempt to connect
         /// </summary>
-        ProblemWithConnection
+        ProblemWithConnection,
+
+        /// <summary>
+        /// The device is known (found on the network or entered) but not connected.
+        /// </summary>
+        HostDiscovered
     }
 }

@@ -599,7 +599,7 @@ namespace GarteTro
     }
     // End Adapter Classes
 
-    [System.Windows.Data.ValueConversion(typeof(Models.EnumMultiPurposeButtonStates), typeof(BitmapImage))]
+    [System.Windows.Data.ValueConversion(typeof(EnumMultiPurposeButtonStates), typeof(BitmapImage))]
     public class MultipurposeButtonIconConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)

@@ -149,7 +149,7 @@ namespace GarteTro
                 // as this whole control at 96 dpi.
                 if (mDataContext.PresentedDevices.Count() == 1) //Only take one screenshot if we're presenting a single LabQuest. Otherwise, draw a rectangle around everything we show, but don't rely on the parent container snagging all of the device pixels.
                 {
-                    theBitmap = mDataContext.PresentedDevices.First().DeviceBitmap;
+                    theBitmap = (BitmapSource)mDataContext.PresentedDevices.First().DeviceBitmap;
                 }
                 else 
                 {

@@ -12,7 +12,7 @@ namespace GarteTro
     /// Helpers for host names, window placement, text-box hints, screenshots and raw BGRA pixel
     /// buffers.
     /// </summary>
-    class Utilities
+    static class Utilities
     {
         /**
          * Removes any trailing ip text next to a Hostname if any exists
@@ -21,7 +21,7 @@ namespace GarteTro
          *          unnecessary IP addresses attached if it is already a discovered node.
          * @return the Hostname text will only the pure hostname
          */
-        public static string CleanHostname(string hostname)
+        public static string CleanHostname(this string hostname)
         {
             // Only the text before the first " #" is kept, so "Proj1 #2" becomes "Proj1". A null
             // hostname throws.
@@ -45,7 +45,7 @@ namespace GarteTro
          * @param right second hostname for comparisson
          * @return
          */
-        public static bool CleanHostnamesMatch(string left, string right)
+        public static bool CleanHostnamesMatch(this string left, string right)
         {
             // ToLower uses the current culture, so the match ignores case under that culture's
             // rules. Both arguments must be non-null.

@@ -102,10 +102,10 @@ namespace GarteTro.Models {
                 mTheCoreInterface.mLQServiceRemovedEvent -= HandleLabQuestServiceRemoved;
                 mTheCoreInterface.mDiscoveryActivationChangedEvent -= HandleDiscoveryActivationChange;
             }
-            mTheCoreInterface.mConnectRespEvent -= HandleConnectToDeviceResponse;
-            mTheCoreInterface.mOpenClientRespEvent -= HandleOpenClientResponse;
-            mTheCoreInterface.mImageChangeEvent -= HandleFrameBufferResize;
-            mTheCoreInterface.mImagePartialUpdateEvent -= HandleFrameBufferPartialUpdate;
+            mTheCoreInterface.OnConnectToDeviceResponse -= HandleConnectToDeviceResponse;
+            mTheCoreInterface.OnOpenClientResponse -= HandleOpenClientResponse;
+            mTheCoreInterface.OnImageChanged -= HandleFrameBufferResize;
+            mTheCoreInterface.OnImagePartialUpdate -= HandleFrameBufferPartialUpdate;
             mTheCoreInterface.mVersionStatusCheckedEvent -= HandleLatestVersionCheckResponse;
 
 
