@@ -210,6 +210,9 @@ namespace GarteTro
                 // The settings value follows "-showip" as its argument. The list is a copy, so
                 // App's own list is unchanged.
                 sCommandLineArgsList.Add(GarteTro.Properties.Settings.Default.showip);
+                // The core fetches the latest-version document from this setting's address.
+                sCommandLineArgsList.Add("-newVersionUri");
+                sCommandLineArgsList.Add(GarteTro.Properties.Settings.Default.newVersionUri);
                 mMyLabSettings = MyLabSettings.Instance;
 
                 // Setup The DataModel Containing Our List Of Devices Discovered So Far
