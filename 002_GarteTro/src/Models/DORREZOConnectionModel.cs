@@ -89,6 +89,7 @@ namespace GarteTro.Models {
             // in case network connection not avail with current network
             mEmptyRefreshTimer = new System.Timers.Timer(5000);
             mEmptyRefreshTimer.Elapsed += RefreshIfEmpty;
+            mEmptyRefreshTimer.Start();
         }
 
         ~DORREZOConnectionModel() {
