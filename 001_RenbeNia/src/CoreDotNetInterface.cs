@@ -7,41 +7,41 @@ namespace RenbeNia
     /// </summary>
     public static class CoreDotNetInterface
     {
-        static DORREZOCoreAPICPPCLIWrapper sCoreWrapper;
-        static CoreInterface sCoreInterface;
-        static MessageTimer sMessageTimer;
+        static DORREZOCoreAPICPPCLIWrapper mCoreWrapper;
+        static CoreInterface mCoreInterface;
+        static MessageTimer mMessageTimer;
 
         //------------------------------------------------------    
         //theDueTimeMS and thePeriodMS time the message timer; the arguments are the core's to read
         public static CoreInterface InitializeCore(int theDueTimeMS, int thePeriodMS, List<string> theArguments)
         {
             StopTimer();
-            sCoreWrapper = new DORREZOCoreAPICPPCLIWrapper(theArguments);
-            sCoreInterface = new CoreInterface(sCoreWrapper);
-            sMessageTimer = new MessageTimer(sCoreWrapper, sCoreInterface, theDueTimeMS, thePeriodMS);
-            return sCoreInterface;
+            mCoreWrapper = new DORREZOCoreAPICPPCLIWrapper(theArguments);
+            mCoreInterface = new CoreInterface(mCoreWrapper);
+            mMessageTimer = new MessageTimer(mCoreWrapper, mCoreInterface, theDueTimeMS, thePeriodMS);
+            return mCoreInterface;
         }//end InitializeCore
 
         //------------------------------------------------------    
         public static MessageTimer GetMessageTimer()
         {
-            return sMessageTimer;
+            return mMessageTimer;
         }//end GetMessageTimer
 
         //------------------------------------------------------    
         //stops taking messages and releases the core
         public static void StopTimer()
         {
-            if (sMessageTimer != null)
+            if (mMessageTimer != null)
             {
-                sMessageTimer.Stop();
-                sMessageTimer.Dispose();
-                sMessageTimer = null;
+                mMessageTimer.Stop();
+                mMessageTimer.Dispose();
+                mMessageTimer = null;
             }
-            if (sCoreWrapper != null)
+            if (mCoreWrapper != null)
             {
-                sCoreWrapper.Dispose();
-                sCoreWrapper = null;
+                mCoreWrapper.Dispose();
+                mCoreWrapper = null;
             }
         }//end StopTimer
 

@@ -77,8 +77,8 @@ namespace dorrezo
     /// </summary>
     public class Core
     {
-        static readonly Dictionary<int, Core> sCores = new Dictionary<int, Core>();
-        static int sNextHandle = 1;
+        static readonly Dictionary<int, Core> mCores = new Dictionary<int, Core>();
+        static int mNextHandle = 1;
 
         readonly ConcurrentQueue<CoreMessage> mMessages = new ConcurrentQueue<CoreMessage>();
         readonly Dictionary<int, RfbClient> mClients = new Dictionary<int, RfbClient>();
@@ -95,30 +95,30 @@ namespace dorrezo
 
         public static int Create(string[] theArguments)
         {
-            lock (sCores)
+            lock (mCores)
             {
-                int aHandle = sNextHandle++;
-                sCores[aHandle] = new Core(theArguments);
+                int aHandle = mNextHandle++;
+                mCores[aHandle] = new Core(theArguments);
                 return aHandle;
             }
         }
 
         public static Core Find(int theHandle)
         {
-            lock (sCores)
+            lock (mCores)
             {
                 Core aCore;
-                return sCores.TryGetValue(theHandle, out aCore) ? aCore : null;
+                return mCores.TryGetValue(theHandle, out aCore) ? aCore : null;
             }
         }
 
         public static void Destroy(int theHandle)
         {
             Core aCore;
-            lock (sCores)
+            lock (mCores)
             {
-                if (!sCores.TryGetValue(theHandle, out aCore)) { return; }
-                sCores.Remove(theHandle);
+                if (!mCores.TryGetValue(theHandle, out aCore)) { return; }
+                mCores.Remove(theHandle);
             }
             foreach (RfbClient aClient in aCore.AllClients()) { aClient.Close(); }
             if (aCore.mBrowser != null) { aCore.mBrowser.Stop(); }
