@@ -31,6 +31,25 @@ namespace RenbeNia.Tests
         }
 
         [Fact]
+        public void DeviceScreenSizeChangeIsReported()
+        {
+            using (Device aDevice = new Device(16))
+            using (CoreEvents aCore = new CoreEvents())
+            {
+                Assert.True(aCore.Connect(1, aDevice.mPort, null).IsConnected);
+                // The first update shows the device has taken the client's encodings.
+                aCore.Next<FrameBufferPartialUpdateArgs>();
+                aDevice.X("xrandr", "-s 1920x1080");
+                // The device may first restate its old size; the new one follows.
+                FrameBufferChangedArgs aSize = aCore.Next<FrameBufferChangedArgs>(a => a.Width != 800);
+                Assert.Equal(1920, aSize.Width);
+                Assert.Equal(1080, aSize.Height);
+                FrameBufferPartialUpdateArgs anUpdate = aCore.Next<FrameBufferPartialUpdateArgs>(a => a.TargetX + a.Width > 800);
+                Assert.Equal(anUpdate.Width * anUpdate.Height * 3, anUpdate.PixelData.Length);
+            }
+        }
+
+        [Fact]
         public void PasswordIsAskedForAndChecked()
         {
             using (Device aDevice = new Device(12, "secret"))
