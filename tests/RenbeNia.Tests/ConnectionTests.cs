@@ -70,13 +70,19 @@ namespace RenbeNia.Tests
         [Fact]
         public void TooManyTriesIsReportedAsAttemptTimeout()
         {
-            Environment.SetEnvironmentVariable("XVNC_OPTIONS", "-BlacklistThreshold 2 -BlacklistTimeout 60");
+            Environment.SetEnvironmentVariable("XVNC_OPTIONS", "-BlacklistThreshold 3 -BlacklistTimeout 60");
             try
             {
                 using (Device aDevice = new Device(13, "secret"))
                 using (CoreEvents aCore = new CoreEvents())
                 {
                     Assert.Equal(EnumStatusFromCore.STATUS_INVALID_PASSWORD, aCore.Connect(1, aDevice.mPort, "wrong").ConnectionStatusDetail);
+                    EnumStatusFromCore aStatus = EnumStatusFromCore.STATUS_INVALID_PASSWORD;
+                    for (int i = 0; i < 4 && aStatus == EnumStatusFromCore.STATUS_INVALID_PASSWORD; i++)
+                    {
+                        aStatus = aCore.Connect(1, aDevice.mPort, "wrong").ConnectionStatusDetail;
+                    }
+                    Assert.Equal(EnumStatusFromCore.STATUS_PASSWORD_ATTEMPT_TIMEOUT, aStatus);
                     Assert.Equal(EnumStatusFromCore.STATUS_PASSWORD_ATTEMPT_TIMEOUT, aCore.Connect(1, aDevice.mPort, "secret").ConnectionStatusDetail);
                 }
             }

@@ -39,8 +39,8 @@ namespace RenbeNia.Tests
             using (CoreEvents aCore = new CoreEvents())
             {
                 aCore.mCore.DiscoverLabQuestDevices();
-                aCore.Next<ServiceAddArgs>(a => a.Hostname == "bench-leaving");
-                aCore.Next<ServiceAddArgs>(a => a.Hostname == "bench-silent");
+                string aFirst = aCore.Next<ServiceAddArgs>().Hostname;
+                Assert.Equal(aFirst == "bench-leaving" ? "bench-silent" : "bench-leaving", aCore.Next<ServiceAddArgs>().Hostname);
 
                 aLeaving.Terminate();
                 Assert.Equal("bench-leaving", aCore.Next<ServiceArgs>(a => !(a is ServiceAddArgs)).Hostname);

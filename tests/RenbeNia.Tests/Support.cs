@@ -45,8 +45,9 @@ namespace RenbeNia.Tests
                 if (!mProcess.HasExited) { mProcess.Kill(); }
                 mProcess.WaitForExit(5000);
             }
-            catch (InvalidOperationException)
+            catch (Exception)
             {
+                //it ended on its own meanwhile
             }
         }
 
@@ -114,9 +115,11 @@ namespace RenbeNia.Tests
             return Child.Run(theCommand, theArguments, mDisplay);
         }
 
+        /// <summary>
+        /// The script execs Xvnc, so killing the child kills the device.
+        /// </summary>
         public void Kill()
         {
-            Child.Run("pkill", "-KILL -f \"Xvnc " + mDisplay + " \"");
             mXvnc.Kill();
         }
 
