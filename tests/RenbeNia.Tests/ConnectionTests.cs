@@ -130,6 +130,25 @@ namespace RenbeNia.Tests
         }
 
         [Fact]
+        public void DeviceThatStopsAnsweringIsLost()
+        {
+            using (Device aDevice = new Device(17))
+            using (CoreEvents aCore = new CoreEvents())
+            {
+                Assert.True(aCore.Connect(1, aDevice.mPort, null).IsConnected);
+                aDevice.mXvnc.Signal("STOP");
+                try
+                {
+                    Assert.Equal(EnumDisconnectReason.DISCONNECTED_DUE_TO_TIMEOUT, aCore.Next<DeviceDisconnectedEventArgs>().Reason);
+                }
+                finally
+                {
+                    aDevice.mXvnc.Signal("CONT");
+                }
+            }
+        }
+
+        [Fact]
         public void UnreachableDeviceFailsAsAConnectingError()
         {
             using (CoreEvents aCore = new CoreEvents())
@@ -150,8 +169,8 @@ namespace RenbeNia.Tests
                 aCore.mCore.ParseConnectionString("device.local:5901", ref aHost, ref aPort);
                 Assert.Equal("device.local", aHost);
                 Assert.Equal(5901, aPort);
-                aCore.mCore.ParseConnectionString("10.1.2.3", ref aHost, ref aPort);
-                Assert.Equal("10.1.2.3", aHost);
+                aCore.mCore.ParseConnectionString("127.0.0.1", ref aHost, ref aPort);
+                Assert.Equal("127.0.0.1", aHost);
                 Assert.Equal(0, aPort);
             }
         }

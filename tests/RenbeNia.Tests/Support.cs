@@ -56,8 +56,13 @@ namespace RenbeNia.Tests
         /// </summary>
         public void Terminate()
         {
-            Run("kill", "-TERM " + mProcess.Id);
+            Signal("TERM");
             mProcess.WaitForExit(10000);
+        }
+
+        public void Signal(string theSignal)
+        {
+            Run("kill", "-" + theSignal + " " + mProcess.Id);
         }
 
         public static string Run(string theFile, string theArguments, string theDisplay = null)
@@ -89,7 +94,7 @@ namespace RenbeNia.Tests
     {
         public readonly int mPort;
         public readonly string mDisplay;
-        readonly Child mXvnc;
+        public readonly Child mXvnc;
 
         public Device(int theNumber, string thePassword = null)
         {
