@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using RenbeNia.CommonCoreTypes;
 
 namespace RenbeNia
@@ -16,10 +15,6 @@ namespace RenbeNia
     public class CoreInterface
     {
         DORREZOCoreAPICPPCLIWrapper mCoreWrapper;
-        /// <summary>
-        /// The connection id the core reported for each device id.
-        /// </summary>
-        Dictionary<int, int> mConnectionIDs = new Dictionary<int, int>();
 
         public event CoreEventHandler<OpenClientRespArgs> OnOpenClientResponse;
         public event CoreEventHandler<ConnectionRespArgs> OnConnectToDeviceResponse;
@@ -52,33 +47,23 @@ namespace RenbeNia
         }//end ConnectToDevice
 
         //------------------------------------------------------    
+        //mDeviceDisconnectedEvent follows once, in order with the core's other messages, whether the
+        //device was never opened, is opening, connecting or connected; an attempt under way ends
         public void CloseDeviceConnection(int theDeviceID)
         {
-            int connectionID;
-            if (TryGetConnectionID(theDeviceID, out connectionID))
-            {
-                mCoreWrapper.DisconnectFromVNCDevice(connectionID);
-            }
+            mCoreWrapper.DisconnectFromVNCDevice(mCoreWrapper.GetConnectionID(theDeviceID));
         }//end CloseDeviceConnection
 
         //------------------------------------------------------    
         public void SendMouseButtonEventToCore(int theDeviceID, int theButtonMask, int x, int y)
         {
-            int connectionID;
-            if (TryGetConnectionID(theDeviceID, out connectionID))
-            {
-                mCoreWrapper.SendPointerEvent(connectionID, theButtonMask, x, y);
-            }
+            mCoreWrapper.SendPointerEvent(mCoreWrapper.GetConnectionID(theDeviceID), theButtonMask, x, y);
         }//end SendMouseButtonEventToCore
 
         //------------------------------------------------------    
         public void SendKeyEventToCore(int theDeviceID, int theKey, bool theIsKeyDown)
         {
-            int connectionID;
-            if (TryGetConnectionID(theDeviceID, out connectionID))
-            {
-                mCoreWrapper.SendKeyEvent(connectionID, theKey, theIsKeyDown);
-            }
+            mCoreWrapper.SendKeyEvent(mCoreWrapper.GetConnectionID(theDeviceID), theKey, theIsKeyDown);
         }//end SendKeyEventToCore
 
         //------------------------------------------------------    
@@ -105,15 +90,6 @@ namespace RenbeNia
         {
             return mCoreWrapper.GetVNCClientLibraryInfo();
         }//end GetVNCClientLibraryInfo
-
-        //------------------------------------------------------    
-        bool TryGetConnectionID(int theDeviceID, out int theConnectionID)
-        {
-            lock (mConnectionIDs)
-            {
-                return mConnectionIDs.TryGetValue(theDeviceID, out theConnectionID);
-            }
-        }//end TryGetConnectionID
 #endregion //Connections
 
 #region Discovery and version
@@ -148,10 +124,6 @@ namespace RenbeNia
             ViewerCoreDispatch dispatch = theMessage as ViewerCoreDispatch;
             if (dispatch != null)
             {
-                lock (mConnectionIDs)
-                {
-                    mConnectionIDs[dispatch.deviceClientID] = dispatch.connectionID;
-                }
                 switch (dispatch.messageType)
                 {
                     case EnumMessageFromCoreType.OPEN_CLIENT_RESPONSE:

@@ -193,6 +193,20 @@ namespace RenbeNia
         }//end OpenDeviceClient
 
         //------------------------------------------------------    
+        //the id the core takes for the device in DisconnectFromVNCDevice, SendPointerEvent and
+        //SendKeyEvent, the same from its first use on, open or not
+        public unsafe int GetConnectionID(int theDeviceClientID)
+        {
+            int connectionID = 0;
+            if (mProperlyInitialized)
+            {
+                connectionID = Module1.CoreGetConnectionID(mNativeCoreAPI, theDeviceClientID);
+            }
+            GC.KeepAlive(this);
+            return connectionID;
+        }//end GetConnectionID
+
+        //------------------------------------------------------    
         public unsafe bool ConnectToVNCDevice(int theDeviceClientID, int thePort, string thePassword)
         {
             bool started = false;

@@ -82,6 +82,7 @@ namespace dorrezo
 
         readonly ConcurrentQueue<CoreMessage> mMessages = new ConcurrentQueue<CoreMessage>();
         readonly Dictionary<int, RfbClient> mClients = new Dictionary<int, RfbClient>();
+        readonly Dictionary<int, int> mConnectionIDs = new Dictionary<int, int>();   //by device id
         int mNextConnectionID = 1;
         ServiceBrowser mBrowser;
         public readonly List<string> mArguments;
@@ -158,13 +159,52 @@ namespace dorrezo
                     aClient.mHost = theHost;
                     return false;
                 }
-                aClient = new RfbClient(this, theDeviceID, mNextConnectionID++, theHost, theHostTag);
+                aClient = new RfbClient(this, theDeviceID, ConnectionIDFor(theDeviceID), theHost, theHostTag);
                 mClients[theDeviceID] = aClient;
                 CoreMessage aMessage = new CoreMessage(EMessageType.eOpenClientResponse, theDeviceID);
                 aMessage.mConnectionID = aClient.mConnectionID;
                 aMessage.mStatus = EStatusType.eSuccess;
                 Post(aMessage);
                 return true;
+            }
+        }
+
+        /// <summary>
+        /// The device's connection id, given on its first use and kept while the core lives.
+        /// </summary>
+        public int ConnectionIDFor(int theDeviceID)
+        {
+            lock (mClients)
+            {
+                int anID;
+                if (!mConnectionIDs.TryGetValue(theDeviceID, out anID)) { anID = mConnectionIDs[theDeviceID] = mNextConnectionID++; }
+                return anID;
+            }
+        }
+
+        /// <summary>
+        /// A close asked for by the viewer: whatever the device's client is doing ends with it, a
+        /// connect then needs a new open, and the close is reported with the status it was given.
+        /// </summary>
+        public void CloseConnection(int theConnectionID, EStatusType theStatus)
+        {
+            lock (mClients)
+            {
+                foreach (KeyValuePair<int, int> anEntry in mConnectionIDs)
+                {
+                    if (anEntry.Value != theConnectionID) { continue; }
+                    RfbClient aClient;
+                    if (mClients.TryGetValue(anEntry.Key, out aClient))
+                    {
+                        aClient.Close();
+                        mClients.Remove(anEntry.Key);
+                    }
+                    CoreMessage aMessage = new CoreMessage(EMessageType.eDeviceDisconnected, anEntry.Key);
+                    aMessage.mConnectionID = theConnectionID;
+                    aMessage.mStatus = theStatus;
+                    Post(aMessage);
+                    return;
+                }
             }
         }
 

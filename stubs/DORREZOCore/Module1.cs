@@ -52,10 +52,19 @@ public static unsafe class Module1
         return true;
     }
 
+    /// <summary>
+    /// The id that the close, pointer and key calls take for the device, from its first use on.
+    /// </summary>
+    public static int CoreGetConnectionID(DORREZOCoreAPI* theCoreAPI, int theDeviceID)
+    {
+        Core aCore = Core.Find(theCoreAPI->mCoreHandle);
+        return aCore == null ? 0 : aCore.ConnectionIDFor(theDeviceID);
+    }
+
     public static void CoreDisconnectFromVNCDevice(DORREZOCoreAPI* theCoreAPI, int theConnectionID, EStatusType theStatus)
     {
-        RfbClient aClient = FindConnection(theCoreAPI, theConnectionID);
-        if (aClient != null) { aClient.Close(theStatus); }
+        Core aCore = Core.Find(theCoreAPI->mCoreHandle);
+        if (aCore != null) { aCore.CloseConnection(theConnectionID, theStatus); }
     }
 
     public static void CoreSendPointerEvent(DORREZOCoreAPI* theCoreAPI, int theConnectionID, int theButtonMask, int x, int y)

@@ -57,17 +57,6 @@ namespace dorrezo
             aThread.Start();
         }
 
-        /// <summary>
-        /// A close asked for by the viewer: reported with the status it was given.
-        /// </summary>
-        public void Close(EStatusType theStatus)
-        {
-            Close();
-            CoreMessage aMessage = NewMessage(EMessageType.eDeviceDisconnected);
-            aMessage.mStatus = theStatus;
-            mCore.Post(aMessage);
-        }
-
         public void Close()
         {
             lock (mLock)

@@ -112,18 +112,28 @@ namespace RenbeNia.Tests
         }
 
         [Fact]
-        public void DisconnectsSayWhetherTheyWereAskedFor()
+        public void EveryCloseIsReportedInOrderAndALaterLossIsATimeout()
         {
             using (Device aDevice = new Device(15))
             using (CoreEvents aCore = new CoreEvents())
             {
-                Assert.True(aCore.Connect(1, aDevice.mPort, null).IsConnected);
+                Func<EventArgs, bool> aLinkEvent = a => a is DeviceDisconnectedEventArgs || a is OpenClientRespArgs || a is ConnectionRespArgs;
+                // As ProcessSelectedDevice does: a close of a device never opened, then its connect.
                 aCore.mCore.CloseDeviceConnection(1);
-                Assert.NotEqual(EnumDisconnectReason.DISCONNECTED_DUE_TO_TIMEOUT, aCore.Next<DeviceDisconnectedEventArgs>().Reason);
+                Assert.True(aCore.mCore.OpenDeviceHost(1, "127.0.0.1", "device1"));
+                Assert.Equal(EnumDisconnectReason.DISCONNECTED_BY_REQUEST, Assert.IsType<DeviceDisconnectedEventArgs>(aCore.Next(aLinkEvent)).Reason);
+                Assert.IsType<OpenClientRespArgs>(aCore.Next(aLinkEvent));
+                Assert.True(aCore.mCore.ConnectToDevice(1, aDevice.mPort, null));
+                Assert.True(Assert.IsType<ConnectionRespArgs>(aCore.Next(aLinkEvent)).IsConnected);
 
+                // A close of a connected device ends its client: a connect then needs a new open.
+                aCore.mCore.CloseDeviceConnection(1);
+                Assert.Equal(EnumDisconnectReason.DISCONNECTED_BY_REQUEST, Assert.IsType<DeviceDisconnectedEventArgs>(aCore.Next(aLinkEvent)).Reason);
+                Assert.False(aCore.mCore.ConnectToDevice(1, aDevice.mPort, null));
                 Assert.True(aCore.Connect(1, aDevice.mPort, null).IsConnected);
+
                 aDevice.Kill();
-                DeviceDisconnectedEventArgs aLost = aCore.Next<DeviceDisconnectedEventArgs>();
+                DeviceDisconnectedEventArgs aLost = Assert.IsType<DeviceDisconnectedEventArgs>(aCore.Next(aLinkEvent));
                 Assert.Equal(1, aLost.DeviceID);
                 Assert.Equal(EnumDisconnectReason.DISCONNECTED_DUE_TO_TIMEOUT, aLost.Reason);
             }
