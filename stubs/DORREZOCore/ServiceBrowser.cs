@@ -53,12 +53,22 @@ namespace dorrezo
             {
                 if (mSocket == null)
                 {
-                    mSocket = new UdpClient();
-                    mSocket.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-                    mSocket.Client.Bind(new IPEndPoint(IPAddress.Any, MDNS_PORT));
-                    mSocket.JoinMulticastGroup(MDNS_GROUP);
-                    mSocket.MulticastLoopback = true;
-                    UdpClient aSocket = mSocket;
+                    // With no network or no multicast route nothing starts and nothing is
+                    // reported; a later start tries again.
+                    UdpClient aSocket = new UdpClient();
+                    try
+                    {
+                        aSocket.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                        aSocket.Client.Bind(new IPEndPoint(IPAddress.Any, MDNS_PORT));
+                        aSocket.JoinMulticastGroup(MDNS_GROUP);
+                        aSocket.MulticastLoopback = true;
+                    }
+                    catch (SocketException)
+                    {
+                        aSocket.Close();
+                        return;
+                    }
+                    mSocket = aSocket;
                     Thread aReader = new Thread(() => Receive(aSocket));
                     aReader.IsBackground = true;
                     aReader.Start();

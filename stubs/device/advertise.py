@@ -11,11 +11,11 @@ name, port = sys.argv[1], int(sys.argv[2])
 info = ServiceInfo(SERVICE_TYPE, f"{name}.{SERVICE_TYPE}", port=port,
                    addresses=[socket.inet_aton("127.0.0.1")], server=f"{name}.local.")
 zc = Zeroconf(interfaces=["127.0.0.1"], ip_version=IPVersion.V4Only)
+stop = threading.Event()
+signal.signal(signal.SIGTERM, lambda *a: stop.set())  # before registering, so an early stop
+signal.signal(signal.SIGINT, lambda *a: stop.set())   # still says goodbye
 zc.register_service(info)
 print("registered", flush=True)
-stop = threading.Event()
-signal.signal(signal.SIGTERM, lambda *a: stop.set())
-signal.signal(signal.SIGINT, lambda *a: stop.set())
 stop.wait()
 zc.unregister_service(info)
 zc.close()

@@ -1,3 +1,5 @@
+using System;
+using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -42,11 +44,36 @@ namespace RenbeNia.Tests
                 string aFirst = aCore.Next<ServiceAddArgs>().Hostname;
                 Assert.Equal(aFirst == "bench-leaving" ? "bench-silent" : "bench-leaving", aCore.Next<ServiceAddArgs>().Hostname);
 
+                // Heard within the last 2 s, it could be dropped for silence 5 s after this at the soonest.
+                Stopwatch aClock = Stopwatch.StartNew();
                 aLeaving.Terminate();
                 Assert.Equal("bench-leaving", aCore.Next<ServiceArgs>(a => !(a is ServiceAddArgs)).Hostname);
+                Assert.InRange(aClock.ElapsedMilliseconds, 0, 4000);
 
                 aSilent.Kill();
                 Assert.Equal("bench-silent", aCore.Next<ServiceArgs>(a => !(a is ServiceAddArgs)).Hostname);
+            }
+        }
+
+        [Fact]
+        public void DiscoveryStartedWithNoMulticastRouteStartsOnALaterTry()
+        {
+            using (Child anAdvertiser = Advertise("bench-late", 5924))
+            using (CoreEvents aCore = new CoreEvents())
+            {
+                Child.Run("ip", "route del 224.0.0.0/4 dev lo");
+                try
+                {
+                    aCore.mCore.DiscoverLabQuestDevices();
+                }
+                finally
+                {
+                    Child.Run("ip", "route add 224.0.0.0/4 dev lo");
+                }
+                aCore.mCore.DiscoverLabQuestDevices();
+                Func<EventArgs, bool> aDiscoveryEvent = a => a is DiscoveryArgs || a is ServiceAddArgs;
+                Assert.Equal(EnumDiscoveryStatus.DISCOVERY_ACTIVE, Assert.IsType<DiscoveryArgs>(aCore.Next(aDiscoveryEvent)).StateOfDiscoveryActivation);
+                Assert.Equal("bench-late", Assert.IsType<ServiceAddArgs>(aCore.Next(aDiscoveryEvent)).Hostname);
             }
         }
     }//end class DiscoveryTests
