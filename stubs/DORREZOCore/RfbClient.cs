@@ -171,12 +171,12 @@ namespace dorrezo
             if (aMinor == 3)
             {
                 aSecurityType = (int)ReadUInt32(theStream);
-                if (aSecurityType == 0) { ReadString(theStream); return EStatusType.ePasswordAttemptTimeout; }
+                if (aSecurityType == 0) { return Refusal(ReadString(theStream), EStatusType.eConnectFailed); }
             }
             else
             {
                 byte[] aTypes = ReadBytes(theStream, ReadBytes(theStream, 1)[0]);
-                if (aTypes.Length == 0) { ReadString(theStream); return EStatusType.ePasswordAttemptTimeout; }
+                if (aTypes.Length == 0) { return Refusal(ReadString(theStream), EStatusType.eConnectFailed); }
                 aSecurityType = Array.IndexOf(aTypes, (byte)1) >= 0 ? 1 : (Array.IndexOf(aTypes, (byte)2) >= 0 ? 2 : 0);
                 if (aSecurityType == 0) { return EStatusType.eConnectFailed; }
                 if (aSecurityType == 2 && string.IsNullOrEmpty(thePassword)) { return EStatusType.eInvalidPassword; }
@@ -196,9 +196,7 @@ namespace dorrezo
             {
                 if (ReadUInt32(theStream) != 0)
                 {
-                    string aReason = aMinor == 8 ? ReadString(theStream) : "";
-                    return aReason.IndexOf("too many", StringComparison.OrdinalIgnoreCase) >= 0
-                        ? EStatusType.ePasswordAttemptTimeout : EStatusType.eInvalidPassword;
+                    return Refusal(aMinor == 8 ? ReadString(theStream) : "", EStatusType.eInvalidPassword);
                 }
             }
 
@@ -224,6 +222,14 @@ namespace dorrezo
             PutInt32(aSetEncodings, 8, ENCODING_DESKTOP_SIZE);
             WriteBytes(theStream, aSetEncodings);
             return EStatusType.eSuccess;
+        }
+
+        /// <summary>
+        /// A device's refusal for too many tries is a lockout; any other takes the given status.
+        /// </summary>
+        static EStatusType Refusal(string theReason, EStatusType theOtherStatus)
+        {
+            return theReason.IndexOf("too many", StringComparison.OrdinalIgnoreCase) >= 0 ? EStatusType.ePasswordAttemptTimeout : theOtherStatus;
         }
 
         /// <summary>

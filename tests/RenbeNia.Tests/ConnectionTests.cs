@@ -1,4 +1,7 @@
 using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using Xunit;
 
@@ -90,6 +93,33 @@ namespace RenbeNia.Tests
             {
                 Environment.SetEnvironmentVariable("XVNC_OPTIONS", null);
             }
+        }
+
+        [Fact]
+        public void RefusalForAnotherReasonIsAConnectingError()
+        {
+            // A device speaking RFB 3.8 that refuses before authentication, for no lockout.
+            TcpListener aListener = new TcpListener(IPAddress.Loopback, 0);
+            aListener.Start();
+            Thread aRefuser = new Thread(() =>
+            {
+                using (TcpClient aClient = aListener.AcceptTcpClient())
+                {
+                    NetworkStream aStream = aClient.GetStream();
+                    aStream.Write(Encoding.ASCII.GetBytes("RFB 003.008\n"), 0, 12);
+                    aStream.Read(new byte[12], 0, 12);
+                    byte[] aReason = Encoding.ASCII.GetBytes("Connection rejected by user");
+                    aStream.Write(new byte[] { 0, 0, 0, 0, (byte)aReason.Length }, 0, 5);
+                    aStream.Write(aReason, 0, aReason.Length);
+                }
+            });
+            aRefuser.Start();
+            using (CoreEvents aCore = new CoreEvents())
+            {
+                ConnectionRespArgs aResponse = aCore.Connect(1, ((IPEndPoint)aListener.LocalEndpoint).Port, null);
+                Assert.Equal(EnumStatusFromCore.AUTHENTICATION_FAILED, aResponse.ConnectionStatusDetail);
+            }
+            aListener.Stop();
         }
 
         [Fact]
