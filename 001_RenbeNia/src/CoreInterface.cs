@@ -127,41 +127,41 @@ namespace RenbeNia
                 switch (dispatch.messageType)
                 {
                     case EnumMessageFromCoreType.OPEN_CLIENT_RESPONSE:
-                        OnOpenClientResponse?.Invoke(new OpenClientRespArgs(dispatch.deviceClientID, dispatch.status));
+                        if (OnOpenClientResponse != null) OnOpenClientResponse(new OpenClientRespArgs(dispatch.deviceClientID, dispatch.status));
                         break;
                     case EnumMessageFromCoreType.CONNECT_RESPONSE:
-                        OnConnectToDeviceResponse?.Invoke(new ConnectionRespArgs(dispatch.deviceClientID, dispatch.connectionID, dispatch.status, dispatch.resolvedHostName, dispatch.resolvedIPAddress));
+                        if (OnConnectToDeviceResponse != null) OnConnectToDeviceResponse(new ConnectionRespArgs(dispatch.deviceClientID, dispatch.connectionID, dispatch.status, dispatch.resolvedHostName, dispatch.resolvedIPAddress));
                         break;
                     case EnumMessageFromCoreType.DEVICE_DISCONNECTED:
                         // A close the viewer asked for carries the status it was asked with.
                         EnumDisconnectReason reason = dispatch.status == EnumStatusFromCore.SUCCESS ? EnumDisconnectReason.DISCONNECTED_BY_REQUEST : EnumDisconnectReason.DISCONNECTED_DUE_TO_TIMEOUT;
-                        mDeviceDisconnectedEvent?.Invoke(new DeviceDisconnectedEventArgs(dispatch.deviceClientID, reason));
+                        if (mDeviceDisconnectedEvent != null) mDeviceDisconnectedEvent(new DeviceDisconnectedEventArgs(dispatch.deviceClientID, reason));
                         break;
                 }
             }
             else if (theMessage is FrameBufferChangedArgs)
             {
-                OnImageChanged?.Invoke((FrameBufferChangedArgs)theMessage);
+                if (OnImageChanged != null) OnImageChanged((FrameBufferChangedArgs)theMessage);
             }
             else if (theMessage is FrameBufferPartialUpdateArgs)
             {
-                OnImagePartialUpdate?.Invoke((FrameBufferPartialUpdateArgs)theMessage);
+                if (OnImagePartialUpdate != null) OnImagePartialUpdate((FrameBufferPartialUpdateArgs)theMessage);
             }
             else if (theMessage is ServiceAddArgs)
             {
-                mLQServiceAddedEvent?.Invoke((ServiceAddArgs)theMessage);
+                if (mLQServiceAddedEvent != null) mLQServiceAddedEvent((ServiceAddArgs)theMessage);
             }
             else if (theMessage is ServiceArgs)
             {
-                mLQServiceRemovedEvent?.Invoke((ServiceArgs)theMessage);
+                if (mLQServiceRemovedEvent != null) mLQServiceRemovedEvent((ServiceArgs)theMessage);
             }
             else if (theMessage is DiscoveryArgs)
             {
-                mDiscoveryActivationChangedEvent?.Invoke((DiscoveryArgs)theMessage);
+                if (mDiscoveryActivationChangedEvent != null) mDiscoveryActivationChangedEvent((DiscoveryArgs)theMessage);
             }
             else if (theMessage is VersionStatusArgs)
             {
-                mVersionStatusCheckedEvent?.Invoke((VersionStatusArgs)theMessage);
+                if (mVersionStatusCheckedEvent != null) mVersionStatusCheckedEvent((VersionStatusArgs)theMessage);
             }
         }//end RaiseCoreEvent
 #endregion //Raising events

@@ -103,7 +103,7 @@ namespace WPFSpark
             mGrabOffset = theGrabOffset;
             mDragPosition = thePosition;
             SetZIndex(theElement, 1);
-            OnDragBegin?.Invoke(this, EventArgs.Empty);
+            if (OnDragBegin != null) OnDragBegin(this, EventArgs.Empty);
         }
 
         /// <summary>
@@ -127,7 +127,7 @@ namespace WPFSpark
             SetZIndex(mDragged, 0);
             mDragged = null;
             InvalidateArrange();
-            OnDragEnd?.Invoke(this, new FluidDragEndArgs(new List<UIElement>(mOrder)));
+            if (OnDragEnd != null) OnDragEnd(this, new FluidDragEndArgs(new List<UIElement>(mOrder)));
         }
     }
 
