@@ -461,6 +461,8 @@ namespace GarteTro
                 // mutually exclusive actions.
                 MultiPurposeButtonDelegate.MultiPurposeButtonClick(this, MultiPurposeButtonState);
             }
+            // The click ends here, so the tile's own MouseUp handlers do not act on it as well.
+            e.Handled = true;
         }
 
         #endregion
