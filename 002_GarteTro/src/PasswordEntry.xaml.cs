@@ -60,6 +60,9 @@ namespace GarteTro
             // block can read the device.
             this.DataContext = this;
             PasswordInputTextBox.Focus();
+            // Closed any way, as by its title-bar X, the window is let go as Dismiss does, so the
+            // next prompt makes a new one.
+            Closed += (s, e) => { if (mInstance == this) mInstance = null; };
         }
 
         private bool Validate()
