@@ -834,6 +834,7 @@ namespace GarteTro
                 // zoom-out goes back to the lab list.
                 mMultiPresentView = zoomedFromMulti;
                 mMultiPresentViewModel = zoomedFromMultiViewModel;
+                mCurrentShareableScreen = mMultiPresentView;
                 mMultiPresentView.ReapplyFocus();
 
                 zoomedFromMulti = null;
