@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
 namespace GarteTro
@@ -116,6 +119,9 @@ namespace GarteTro
                 return null;
             }
             IFormatter formatter = new BinaryFormatter();
+            // The file may have been copied from the shared legacy store, so only the types a
+            // data store is made of are read from it.
+            formatter.Binder = new DataStoreBinder();
             try
             {
                 using (FileStream fileStream = new FileStream(mFilePath, System.IO.FileMode.Open, System.IO.FileAccess.Read))
@@ -150,6 +156,31 @@ namespace GarteTro
             }
         }
 
+        /// <summary>
+        /// Binds the types a DORREZODataStore is made of, whatever the version of the build that
+        /// wrote them; any other type in the file stops the load.
+        /// </summary>
+        private class DataStoreBinder : SerializationBinder
+        {
+            private static readonly Type[] mDataStoreTypes = { typeof(DORREZODataStore), typeof(List<LabQuest>), typeof(LabQuest), typeof(LabQuest[]), typeof(System.Windows.Rect) };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                foreach (Type type in mDataStoreTypes)
+                {
+                    if (WithoutVersions(type.FullName) == WithoutVersions(typeName) && type.Assembly.GetName().Name == new AssemblyName(assemblyName).Name)
+                    {
+                        return type;
+                    }
+                }
+                throw new SerializationException(String.Format("DataStore: {0} is not part of a data store", typeName));
+            }
+
+            private static string WithoutVersions(string typeName)
+            {
+                return Regex.Replace(typeName, @", Version=[^,\]]*", "");
+            }
+        }
 
 
     }
