@@ -846,6 +846,9 @@ namespace GarteTro.Models {
             }
 
             if (workList != null && workList.Count() > 0) {
+                // The posts below run after this tick, so a later update in the same tick reads
+                // the bitmap an earlier one made from here, not the device's old one.
+                Dictionary<int, ImageSource> bitmapsThisTick = new Dictionary<int, ImageSource>();
                 foreach (SUpdateDeviceData updateFrame in workList) {
                     // Updates for a device that is no longer tracked are dropped.
                     var cleanUpFrameNoWorkMatched = mListOfDevices.Where((d) => { return d.mInternalDeviceID == updateFrame.mDeviceID; });
@@ -869,10 +872,12 @@ namespace GarteTro.Models {
                             // A partial update is applied only when the device already has an
                             // image. Otherwise theNewWB stays null and the post below sets the
                             // image to null.
-                            if (matchedDevice.DeviceBitmap != null) {
-                                theNewWB = BitmapUpdate(matchedDevice.DeviceBitmap, updateFrame.mImageData, updateFrame.mtargetX, updateFrame.mtargetY, updateFrame.mWidth, updateFrame.mHeight);
+                            ImageSource currentBitmap = bitmapsThisTick.ContainsKey(matchedDevice.mInternalDeviceID) ? bitmapsThisTick[matchedDevice.mInternalDeviceID] : matchedDevice.DeviceBitmap;
+                            if (currentBitmap != null) {
+                                theNewWB = BitmapUpdate(currentBitmap, updateFrame.mImageData, updateFrame.mtargetX, updateFrame.mtargetY, updateFrame.mWidth, updateFrame.mHeight);
                             }
                         }
+                        bitmapsThisTick[matchedDevice.mInternalDeviceID] = theNewWB;
 
                             // Every matched update ends by posting theNewWB. When it holds the
                             // same bitmap that was written in place, the assignment just
