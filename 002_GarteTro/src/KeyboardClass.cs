@@ -198,7 +198,7 @@ namespace GarteTro
                     mModifierKeyState ^= 0x02;
                     eventKey = EnumModifierKeyMask.CtrlModifier;
                 }
-                else if ((tempKeys & ModifierKeys.Alt) == ModifierKeys.Alt)
+                else if ((mModifierKeyState & 0x04) == 0x04)
                 {
                     mModifierKeyState ^= 0x04;
                     eventKey = EnumModifierKeyMask.AltModifier;
