@@ -86,6 +86,9 @@ namespace GarteTro.Behaviors
 
         void OnAssociatedObjectLoaded(object sender, System.Windows.RoutedEventArgs e)
         {
+            // Runs on the first load only: loaded again, as after a tab switch, the box would
+            // give the hint's colour as its own and get every handler twice.
+            this.AssociatedObject.Loaded -= new RoutedEventHandler(OnAssociatedObjectLoaded);
             // Captured before ShowHint changes Foreground; the handlers are attached only after
             // this, so HideHint always has a colour to restore.
             this.OriginalForegroundColor = AssociatedObject.Foreground;
