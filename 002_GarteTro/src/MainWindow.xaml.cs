@@ -193,6 +193,9 @@ namespace GarteTro
             }
             catch (Exception)
             {
+                // Without its named controls the setup below fails on null; the markup's own
+                // error is the one to report.
+                throw;
             }
             try
             {
@@ -278,6 +281,9 @@ namespace GarteTro
             }
             catch (System.Exception)
             {
+                // Dropped, the failure would leave the models null for every later handler; it
+                // is passed on with its real cause.
+                throw;
             }
 
             // After an item is added, the lab list scrolls to the bottom so the new entry shows.
