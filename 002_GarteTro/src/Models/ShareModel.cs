@@ -317,7 +317,12 @@ namespace GarteTro.Models
                 BmpBitmapEncoder enc = new BmpBitmapEncoder();
                 enc.Frames.Add(BitmapFrame.Create(bitmapsource));
                 enc.Save(outStream);
-                bitmap = new System.Drawing.Bitmap(outStream);
+                // GDI+ reads a stream-backed Bitmap lazily, so a copy is returned that does not
+                // need the stream once it is closed.
+                using (Bitmap streamBitmap = new System.Drawing.Bitmap(outStream))
+                {
+                    bitmap = new System.Drawing.Bitmap(streamBitmap);
+                }
             }
             return bitmap;
         }
