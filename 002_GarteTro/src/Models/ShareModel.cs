@@ -274,6 +274,8 @@ namespace GarteTro.Models
             {
                 printDocument.Print();
             }
+            printDocument.Dispose();
+            printPreviewDialog.Dispose();
         }
 
         private IShareImageFileCreator GetCreator(String filename)
@@ -302,7 +304,10 @@ namespace GarteTro.Models
                 printRectangle.Width = (int)(printRectangle.Width * scale);
                 printRectangle.Height = (int)(printRectangle.Height * scale);
             }
-            e.Graphics.DrawImage(BitmapFromSource(RenderedBitmap), printRectangle);
+            using (Bitmap pageBitmap = BitmapFromSource(RenderedBitmap))
+            {
+                e.Graphics.DrawImage(pageBitmap, printRectangle);
+            }
         }
 
         /// <summary>
