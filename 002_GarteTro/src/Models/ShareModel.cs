@@ -238,7 +238,11 @@ namespace GarteTro.Models
             // Always a PNG in the temp folder; AttemptSave records the name, so the next
             // suggestion moves on.
             String filename = System.IO.Path.Combine(System.IO.Path.GetTempPath(), GetUniqueSaveSuggestion() + ".png");
-            AttemptSave(filename);
+            // AttemptSave has said why it failed; there is then no file to attach.
+            if (!AttemptSave(filename))
+            {
+                return;
+            }
             try
             {
                 // Runs on its own STA thread so the mail popup does not block the UI thread.
