@@ -65,21 +65,15 @@ namespace GarteTro
         /// <returns>A WPF Rect in DIUs</returns>
         public static Rect CenterRectInWorkArea(double inputWidth, double inputHeight)
         {
-            // Only the work area's size is used; its Left and Top are not added to the result.
+            // The work area's Left and Top are added, so a taskbar at the left or top does not
+            // shift the result toward it.
             double workAreaWidth = SystemParameters.WorkArea.Width;
-
-            // the left and right taskbar will appear counted as if they are a
-            // single entity which will offset the center of the screen upto
-            // half way to either side
-            // everything with width desires to be centered so they will both
-            // shift to right half or either the top or bottom half, whichever
-            // is closer to the taskbar's position.
             double workAreaHeight = SystemParameters.WorkArea.Height;
 
-            // A 1920-wide work area and an 800-wide input give 560. An input larger than the work
-            // area gives a negative position.
-            double posx = (workAreaWidth - inputWidth) / 2.0;
-            double posy = (workAreaHeight - inputHeight) / 2.0;
+            // A 1920-wide work area at 0 and an 800-wide input give 560. An input larger than the
+            // work area gives a position before its edge.
+            double posx = SystemParameters.WorkArea.Left + (workAreaWidth - inputWidth) / 2.0;
+            double posy = SystemParameters.WorkArea.Top + (workAreaHeight - inputHeight) / 2.0;
             Rect resultRect = new Rect(posx, posy, inputWidth, inputHeight);
             return resultRect;
         }
