@@ -128,7 +128,7 @@ namespace GarteTro
                 drawingContext.PushTransform(new ScaleTransform(1, 1));
                 // A white backdrop is drawn first, so transparent areas of the target come out
                 // white.
-                drawingContext.DrawRectangle(Brushes.White, null, bounds);
+                drawingContext.DrawRectangle(Brushes.White, null, new Rect(new Point(), bounds.Size));
                 drawingContext.DrawRectangle(sourceBrush, null, new Rect(new Point(), bounds.Size));
             }
             renderTarget.Render(drawingVisual);
