@@ -47,6 +47,15 @@ namespace GarteTro
 
         private void MyLabList_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            // The list left behind lets go of this control, and the panel's handlers are added
+            // once, however often the data context changes.
+            MyLabListViewModel oldDataContext = e.OldValue as MyLabListViewModel;
+            if (oldDataContext != null)
+            {
+                oldDataContext.MyLabListItems.CollectionChanged -= MyLabListItems_CollectionChanged;
+            }
+            MyLabWrapPanel.OnDragEnd -= MyLabWrapPanel_OnDragEnd;
+            MyLabWrapPanel.OnDragBegin -= MyLabWrapPanel_OnDragBegin;
             if (mDataContext != null) //Check for non-null because the app may be in the middle of changing the data context.
             {
                 MyLabWrapPanel.OnDragEnd += MyLabWrapPanel_OnDragEnd;
