@@ -465,11 +465,13 @@ namespace GarteTro.Models {
             if (theArgs != null) {
                 LabQuest foundDeviceParams = FindTrackedDevice(theArgs.DeviceID);
                 if (foundDeviceParams != null) {
-                    // The open step has already completed, so the flag is cleared and the connect
-                    // step is never issued.
+                    // The open step has already completed, so the flag is cleared, the connect
+                    // step is never issued, and the opened host is closed silently; the attempt
+                    // ends as an interrupted connect does.
                     if (foundDeviceParams.mConnectionIsInterruptedbyGUI) {
-                        // too late to cancel here
                         foundDeviceParams.mConnectionIsInterruptedbyGUI = false;
+                        SilentlyDisconnectDevice(foundDeviceParams);
+                        foundDeviceParams.DeviceState = EnumDeviceViewState.ProblemWithConnection;
                         return;
                     }
                     string password = foundDeviceParams.GetPassword();
