@@ -35,8 +35,9 @@ namespace GarteTro.Models
                 {
                     DiscoveryListItems.Remove(devToRemove);
                 }
+                // Added under the same lock, so two updates of one device cannot both add it.
+                AddToDeviceListAndSort(newDevice);
             }
-            AddToDeviceListAndSort(newDevice);
         }
 
         #endregion
