@@ -287,7 +287,18 @@ namespace RenbeNia
             if (disposing){
                 ReleaseResources();
             }
+            else {
+                // From the finalizer: the native core is released all the same.
+                ReleaseResources();
+            }
         }//end Dispose
+
+        //------------------------------------------------------
+        //a wrapper that is never disposed releases the core when it is collected
+        ~DORREZOCoreAPICPPCLIWrapper()
+        {
+            Dispose(false);
+        }//end finalizer
 
         //------------------------------------------------------
         //public implementation from Disposable pattern.

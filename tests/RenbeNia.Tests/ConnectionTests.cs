@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using Xunit;
@@ -167,6 +168,24 @@ namespace RenbeNia.Tests
                 Assert.Equal(1, aLost.DeviceID);
                 Assert.Equal(EnumDisconnectReason.DISCONNECTED_DUE_TO_TIMEOUT, aLost.Reason);
             }
+        }
+
+        [Fact]
+        public void CoreLetGoOfWithoutDisposeIsDestroyed()
+        {
+            int aHandle = MakeCoreAndLetGo();
+            for (int i = 0; i < 10 && dorrezo.Core.Find(aHandle) != null; i++)
+            {
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+            }
+            Assert.Null(dorrezo.Core.Find(aHandle));
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static unsafe int MakeCoreAndLetGo()
+        {
+            return new DORREZOCoreAPICPPCLIWrapper(null).GetNativeCoreAPI()->mCoreHandle;
         }
 
         [Fact]
