@@ -283,14 +283,9 @@ namespace RenbeNia
         //3-rd Edition, and Customizing Finalize Methods.
         protected virtual void Dispose( [MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-
-            if (disposing){
-                ReleaseResources();
-            }
-            else {
-                // From the finalizer: the native core is released all the same.
-                ReleaseResources();
-            }
+            // Disposed or finalized, the native core is released; the wrapper holds nothing
+            // managed of its own to release only when disposing.
+            ReleaseResources();
         }//end Dispose
 
         //------------------------------------------------------
