@@ -166,9 +166,11 @@ namespace GarteTro
 
             public override Type BindToType(string assemblyName, string typeName)
             {
+                string typeNameWithoutVersions = WithoutVersions(typeName);
+                string assemblySimpleName = new AssemblyName(assemblyName).Name;
                 foreach (Type type in mDataStoreTypes)
                 {
-                    if (WithoutVersions(type.FullName) == WithoutVersions(typeName) && type.Assembly.GetName().Name == new AssemblyName(assemblyName).Name)
+                    if (WithoutVersions(type.FullName) == typeNameWithoutVersions && type.Assembly.GetName().Name == assemblySimpleName)
                     {
                         return type;
                     }
