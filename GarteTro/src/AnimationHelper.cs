@@ -38,7 +38,7 @@ namespace GarteTro
         }
 
         // Slide, Fade, and Zoom
-        private const double ZOOM_ANIMATION_ENDING_SCALE_ = 0.20;
+        private const double ZOOM_ANIMATION_ENDING_SCALE = 0.20;
 
         // Standard Slide animation
         public static void Slide(FrameworkElement ele, FrameworkElement container, EnumSlideTransitions transition, EventHandler onCompleted = null)
@@ -155,13 +155,13 @@ namespace GarteTro
             double startScaleFactor = 0, endScaleFactor = 0;
             if (zoomDirection == EnumZoomDirections.ZoomIn)
             {
-                startScaleFactor = ZOOM_ANIMATION_ENDING_SCALE_;
+                startScaleFactor = ZOOM_ANIMATION_ENDING_SCALE;
                 endScaleFactor = 1.0;
             }
             else
             {
                 startScaleFactor = 1.0;
-                endScaleFactor = ZOOM_ANIMATION_ENDING_SCALE_;
+                endScaleFactor = ZOOM_ANIMATION_ENDING_SCALE;
             }
             Duration timeline = ZOOM_ANIMATION_TIME;
 

@@ -499,11 +499,11 @@ namespace GarteTro
                 System.IO.Path.Combine(exePath, relHelpPath),
                 System.IO.Path.Combine(exePath, "Help", relHelpPath),
             };
-            foreach (string harPath in locations)
+            foreach (string helpPath in locations)
             {
-                if (System.IO.File.Exists(harPath))
+                if (System.IO.File.Exists(helpPath))
                 {
-                    return harPath;
+                    return helpPath;
                 }
             }
             return null;
@@ -671,15 +671,15 @@ namespace GarteTro
             int currDeviceIdx = 0;
             // Cycling runs through the whole lab, or only through the devices of the multi view
             // that was zoomed in from.
-            List<LabQuestControl> enumerable = mMyLabModel.MyLabListItems.ToList<LabQuestControl>();
+            List<LabQuestControl> devicesToCycle = mMyLabModel.MyLabListItems.ToList<LabQuestControl>();
             if (zoomedFromMultiViewModel != null)
             {
-                enumerable = zoomedFromMultiViewModel.PresentedDevices.ToList<LabQuestControl>();
+                devicesToCycle = zoomedFromMultiViewModel.PresentedDevices.ToList<LabQuestControl>();
             }
             // If the current device is not found, the index stays 0.
-            for (int i = 0; i < enumerable.Count(); i++)
+            for (int i = 0; i < devicesToCycle.Count(); i++)
             {
-                if (enumerable[i].DeviceId == currentDevice.DeviceId)
+                if (devicesToCycle[i].DeviceId == currentDevice.DeviceId)
                 {
                     currDeviceIdx = i;
                 }
@@ -688,20 +688,20 @@ namespace GarteTro
             // SlideIn moves forward and anything else moves back, wrapping at both ends: with 3
             // devices, next from index 2 gives 0 and previous from 0 gives 2.
             int direction = transition == EnumScreenTransitions.SlideIn ? 1 : -1;
-            if (nextDeviceIdx + direction >= enumerable.Count())
+            if (nextDeviceIdx + direction >= devicesToCycle.Count())
             {
                 nextDeviceIdx = 0;
             }
             else if (nextDeviceIdx + direction < 0)
             {
-                nextDeviceIdx = enumerable.Count() - 1;
+                nextDeviceIdx = devicesToCycle.Count() - 1;
             }
             else
             {
                 nextDeviceIdx = nextDeviceIdx + direction;
             }
 
-            MultiPresent(new List<LabQuestControl>() { enumerable.ElementAt(nextDeviceIdx) }, transition);
+            MultiPresent(new List<LabQuestControl>() { devicesToCycle.ElementAt(nextDeviceIdx) }, transition);
         }
 
         /// <summary>

@@ -62,7 +62,7 @@ namespace RenbeNia
 
 #region Public Methods
         //------------------------------------------------------    
-        public static unsafe void ConvertNativeByteArrayToManagedArray(byte* mPixels, int length, ref byte[] byteArray)
+        public static unsafe void ConvertNativeByteArrayToManagedArray(byte* thePixels, int length, ref byte[] byteArray)
         {
             int index;
             if (length > 0)
@@ -73,7 +73,7 @@ namespace RenbeNia
                 {
                     do
                     {
-                        byteArray[index] = mPixels[index];
+                        byteArray[index] = thePixels[index];
                         index++;
                     }
                     while (index < length);

@@ -853,10 +853,10 @@ namespace GarteTro.Models {
                 Dictionary<int, ImageSource> bitmapsThisTick = new Dictionary<int, ImageSource>();
                 foreach (SUpdateDeviceData updateFrame in workList) {
                     // Updates for a device that is no longer tracked are dropped.
-                    var cleanUpFrameNoWorkMatched = mListOfDevices.Where((d) => { return d.mInternalDeviceID == updateFrame.mDeviceID; });
-                    if (cleanUpFrameNoWorkMatched.Any()) {
+                    var matchingDevices = mListOfDevices.Where((d) => { return d.mInternalDeviceID == updateFrame.mDeviceID; });
+                    if (matchingDevices.Any()) {
                         WriteableBitmap theNewWB = null;
-                        LabQuest matchedDevice = cleanUpFrameNoWorkMatched.First();
+                        LabQuest matchedDevice = matchingDevices.First();
                         // A resize builds a fresh default bitmap and records the new size. Null is
                         // posted first so the view lets go of the old image. Both posts use
                         // Background priority on the same dispatcher, so the null is applied
@@ -903,7 +903,7 @@ namespace GarteTro.Models {
         /// sizes at or under 800 are kept as given.
         /// </summary>
         protected WriteableBitmap ResizeUpdate(int theNewWidth, int theNewHeight) {
-            WriteableBitmap rpv = null;
+            WriteableBitmap presentationBitmap = null;
             bool landscape = true; // just a placeholder to make nested structure
             if (theNewHeight > theNewWidth) {
                 landscape = false;
@@ -926,29 +926,29 @@ namespace GarteTro.Models {
             // If no default image data comes back, null is returned and the caller skips the first
             // null post.
             if (rawArray != null) {
-                rpv = new WriteableBitmap(theNewWidth, theNewHeight, 96, 96, PixelFormats.Bgr32, null);
+                presentationBitmap = new WriteableBitmap(theNewWidth, theNewHeight, 96, 96, PixelFormats.Bgr32, null);
                 Int32Rect rawImageRect = new Int32Rect(0, 0, theNewWidth, theNewHeight);
 				// Stride is one full row in bytes. At 800 pixels of Bgr32 that is 800*32/8 = 3200.
-				rpv.WritePixels(rawImageRect, rawArray, (rpv.PixelWidth * rpv.Format.BitsPerPixel) / 8, 0);
+				presentationBitmap.WritePixels(rawImageRect, rawArray, (presentationBitmap.PixelWidth * presentationBitmap.Format.BitsPerPixel) / 8, 0);
             }
-            return rpv;
+            return presentationBitmap;
         }
 
         protected WriteableBitmap BitmapUpdate(ImageSource currentImageSource, byte[] pixelUpdateData, int destX, int destY, int widthUpdateRect, int heightUpdateRect) {
-            WriteableBitmap rpv = null;
+            WriteableBitmap presentationBitmap = null;
             int currPVWidth, currPVHeight;
             // The current image is written in place when it is already a WriteableBitmap. A
             // BitmapImage is copied into a new one. Any other ImageSource type fails this cast.
             if (currentImageSource is WriteableBitmap) {
-                rpv = (WriteableBitmap)currentImageSource;
+                presentationBitmap = (WriteableBitmap)currentImageSource;
                 // Bitmaps made here are 96 dpi, so Width and Height in device-independent units
                 // equal the pixel size.
-                currPVWidth = (int)rpv.Width;
-                currPVHeight = (int)rpv.Height;
+                currPVWidth = (int)presentationBitmap.Width;
+                currPVHeight = (int)presentationBitmap.Height;
             }
             else {
                 var bi = (BitmapImage)currentImageSource;
-                rpv = new WriteableBitmap(bi);
+                presentationBitmap = new WriteableBitmap(bi);
                 currPVWidth = (int)bi.Width;
                 currPVHeight = (int)bi.Height;
             }
@@ -962,20 +962,20 @@ namespace GarteTro.Models {
             
             Int32Rect updateRect = new Int32Rect(0, 0, widthUpdateRect, heightUpdateRect);
             // screen fuzz because in pipeline to update LQ core may be queued up a bunch of stuff set for full VT 150% during transition back to 100%
-            if (rpv.Width < updateRect.Width) {
+            if (presentationBitmap.Width < updateRect.Width) {
                 updateRect.Width = currPVWidth;
             }
-            if (rpv.Height < updateRect.Height) {
+            if (presentationBitmap.Height < updateRect.Height) {
                 updateRect.Height = currPVHeight;
             }
             // A rectangle that still falls outside the bitmap at its offset makes WritePixels
             // throw. That frame is skipped and the bitmap is returned as it was.
             try {
-                rpv.WritePixels(updateRect, updateDataArray, updateStride, updateOffsetX, updateOffsetY);
+                presentationBitmap.WritePixels(updateRect, updateDataArray, updateStride, updateOffsetX, updateOffsetY);
             }
             catch (Exception) {
             }
-            return rpv;
+            return presentationBitmap;
         }
         #endregion
 
