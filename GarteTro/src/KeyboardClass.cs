@@ -111,7 +111,7 @@ namespace GarteTro
                 char keyValue;
                 if (!mCapsLockIsToggledOn)
                 {
-                    if ((mModifierKeyState & 0x01) == 1)
+                    if ((mModifierKeyState & (byte)EnumModifierKeyMask.ShiftModifier) == (byte)EnumModifierKeyMask.ShiftModifier)
                     {
                         keyValue = keyName[0];
                     }
@@ -122,7 +122,7 @@ namespace GarteTro
                 }
                 else
                 {
-                    if ((mModifierKeyState & 0x01) == 1)
+                    if ((mModifierKeyState & (byte)EnumModifierKeyMask.ShiftModifier) == (byte)EnumModifierKeyMask.ShiftModifier)
                     {
                         keyValue = keyName.ToLower()[0];
                     }
@@ -188,19 +188,19 @@ namespace GarteTro
             ModifierKeys tempKeys = theKeyBoardAtTimeOfEvent.Modifiers;
             if (!isKeyDown && (tempKeys == System.Windows.Input.ModifierKeys.None))
             {
-                if ((mModifierKeyState & 0x01) == 1)
+                if ((mModifierKeyState & (byte)EnumModifierKeyMask.ShiftModifier) == (byte)EnumModifierKeyMask.ShiftModifier)
                 {
-                    mModifierKeyState ^= 0x01;
+                    mModifierKeyState ^= (byte)EnumModifierKeyMask.ShiftModifier;
                     eventKey = EnumModifierKeyMask.ShiftModifier;
                 }
-                else if ((mModifierKeyState & 0x02) == 0x02)
+                else if ((mModifierKeyState & (byte)EnumModifierKeyMask.CtrlModifier) == (byte)EnumModifierKeyMask.CtrlModifier)
                 {
-                    mModifierKeyState ^= 0x02;
+                    mModifierKeyState ^= (byte)EnumModifierKeyMask.CtrlModifier;
                     eventKey = EnumModifierKeyMask.CtrlModifier;
                 }
-                else if ((mModifierKeyState & 0x04) == 0x04)
+                else if ((mModifierKeyState & (byte)EnumModifierKeyMask.AltModifier) == (byte)EnumModifierKeyMask.AltModifier)
                 {
-                    mModifierKeyState ^= 0x04;
+                    mModifierKeyState ^= (byte)EnumModifierKeyMask.AltModifier;
                     eventKey = EnumModifierKeyMask.AltModifier;
                 }
             }
@@ -208,19 +208,19 @@ namespace GarteTro
             {
                 if ((tempKeys != ModifierKeys.Windows))
                 {
-                    if ((tempKeys == ModifierKeys.Shift) && ((mModifierKeyState & 0x01) == 0))
+                    if ((tempKeys == ModifierKeys.Shift) && ((mModifierKeyState & (byte)EnumModifierKeyMask.ShiftModifier) == 0))
                     {
-                        mModifierKeyState |= 0x01;
+                        mModifierKeyState |= (byte)EnumModifierKeyMask.ShiftModifier;
                         eventKey = EnumModifierKeyMask.ShiftModifier;
                     }
-                    else if ((tempKeys == ModifierKeys.Control) && ((mModifierKeyState & 0x02)) == 0)
+                    else if ((tempKeys == ModifierKeys.Control) && ((mModifierKeyState & (byte)EnumModifierKeyMask.CtrlModifier)) == 0)
                     {
-                        mModifierKeyState |= 0x02;
+                        mModifierKeyState |= (byte)EnumModifierKeyMask.CtrlModifier;
                         eventKey = EnumModifierKeyMask.CtrlModifier;
                     }
-                    else if ((tempKeys == ModifierKeys.Alt) && ((mModifierKeyState & 0x04)) == 0)
+                    else if ((tempKeys == ModifierKeys.Alt) && ((mModifierKeyState & (byte)EnumModifierKeyMask.AltModifier)) == 0)
                     {
-                        mModifierKeyState |= 0x04;
+                        mModifierKeyState |= (byte)EnumModifierKeyMask.AltModifier;
                         eventKey = EnumModifierKeyMask.AltModifier;
                     }
                 }

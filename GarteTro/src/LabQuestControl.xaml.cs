@@ -383,9 +383,9 @@ namespace GarteTro
         {
             // These are the X11 keysyms for Left Shift, Left Control and Left Alt. Key codes sent
             // to the device are X11 keysyms, not WPF Key values.
-            const int X11LSHIFT = 0xffe1;
-            const int X11LCTRL = 0xffe3;
-            const int X11LALT = 0xffe9;
+            const int X11LSHIFT = (int)EnumModifierKey.XK_Shift_L;
+            const int X11LCTRL = (int)EnumModifierKey.XK_Control_L;
+            const int X11LALT = (int)EnumModifierKey.XK_Alt_L;
 
             bool handled = true;
             EnumModifierKeyMask modifierKeyMask = mKeyboard.UpdateModifierStateGivenEvent(eArgs.KeyboardDevice, isKeyDown);
