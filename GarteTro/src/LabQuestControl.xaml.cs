@@ -293,7 +293,7 @@ namespace GarteTro
                                                              {
                                                                  //because stamping commands are prototyped into the same ILabQuestInteractionDelegate.ProcessMouseEvent, the client can see the (0,0)
                                                                  //  coordinate and cancel any pending stamps (rudimenatary MultipleEventPresented logic, as the called in the Server App still has stamping logic)
-                                                                 mLabQuestInteractionDelegate.ProcessMouseEvent(theDevice.mInternalDeviceID, 0, 0, 0);
+                                                                 mLabQuestInteractionDelegate.ProcessMouseEvent(theDevice.mInternalDeviceID, (int)EnumButtonMask.BtnUp, 0, 0);
                                                              });
             // AutoReset is cleared after the timer is started, but within the 200 ms interval, so
             // Elapsed still runs only once.

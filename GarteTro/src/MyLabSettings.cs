@@ -39,7 +39,7 @@ namespace GarteTro
             {
                 mDataStore = new DORREZODataStore();
                 mDataStore.MyLabList = new List<LabQuest>();
-                mDataStore.MainWindowBounds = Utilities.CenterRectInWorkArea(1020, 630); //use the suggested size for the window. Note that this will be updated when the datastore saves.
+                mDataStore.MainWindowBounds = Utilities.CenterRectInWorkArea(MainWindow.WINDOW_WIDTH, MainWindow.WINDOW_HEIGHT); //use the suggested size for the window. Note that this will be updated when the datastore saves.
                 mDataStore.Maximized = false;
                 mPersistenceProvider.Save(mDataStore);
             }

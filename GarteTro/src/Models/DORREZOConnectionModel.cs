@@ -286,7 +286,7 @@ namespace GarteTro.Models {
         /// still in flight is treated as cancelled.
         /// </summary>
         public void CancelConnectionAttempt(int deviceID) {
-            if (deviceID != -1) {
+            if (deviceID != MainWindow.DEVICE_ID_NOT_SET) {
                 LabQuest foundDeviceParams = FindTrackedDevice(deviceID);
                 if (foundDeviceParams != null) {
                     InternalInterrupt(foundDeviceParams);
@@ -310,7 +310,7 @@ namespace GarteTro.Models {
                 mTheCoreInterface.CloseDeviceConnection(aDeviceParams.mInternalDeviceID);
                 // have to let core know button is released in case we disconnect while it is still pressed down, and further button releases are
                 //  thus not seen/setn by user
-                mTheCoreInterface.SendMouseButtonEventToCore(aDeviceParams.mInternalDeviceID, 0, 0, 0);
+                mTheCoreInterface.SendMouseButtonEventToCore(aDeviceParams.mInternalDeviceID, (int)EnumButtonMask.BtnUp, 0, 0);
             }
         }
 

@@ -122,7 +122,7 @@ namespace GarteTro.Models
         /// Image_2 saved it returns Image_3.
         /// </summary>
         private String GetUniqueSaveSuggestion(int attempt = 1) {
-            String candidate = string.Format("Image_{0}", attempt);
+            String candidate = FILENAME_SUGGESTION + attempt;
             if (mSavedFilesThisSession.Contains(candidate)){
                 return GetUniqueSaveSuggestion(attempt+1);
             }else{
