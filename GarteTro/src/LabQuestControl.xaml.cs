@@ -328,7 +328,7 @@ namespace GarteTro
         private Point GetTranslatedPositionCoordinates(MouseEventArgs eArgs)
         {
             Image i = (Image)eArgs.Source;
-            Point clickedLocation = eArgs.GetPosition((Image)eArgs.Source);
+            Point clickedLocation = eArgs.GetPosition(i);
             Point normalizedClickedLocation = clickedLocation;
 
             // A zero resize size means none is known yet, so the raw on-screen position is sent as

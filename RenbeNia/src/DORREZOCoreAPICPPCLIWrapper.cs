@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using RenbeNia.CommonCoreTypes;
-using System.Runtime.InteropServices;
 
 
 namespace RenbeNia
@@ -39,7 +38,7 @@ namespace RenbeNia
                 dorrezo.DORREZOCoreAPI* coreAPI = mNativeCoreAPI;
                 if (coreAPI != null) {                    
                     Module1.DestroyCoreAPI(coreAPI);
-                    Module1.delete((void*)coreAPI, 72u);
+                    Module1.delete(coreAPI, 72u);
                     mNativeCoreAPI = null;
                 }
             }// mProperlyInitialized            
@@ -133,7 +132,7 @@ namespace RenbeNia
         }//end SendPointerEvent
 
         //------------------------------------------------------    
-        public unsafe void SendKeyEvent(int connectionID, int unicodeKey, [MarshalAs(UnmanagedType.U1)] bool isKeyDown)
+        public unsafe void SendKeyEvent(int connectionID, int unicodeKey, bool isKeyDown)
         {
             if (mProperlyInitialized)
             {
@@ -281,7 +280,7 @@ namespace RenbeNia
         //Protected implementation of Dispose pattern, as recommended.
         //for disposable objects.  See Framework Design Guidelines, 
         //3-rd Edition, and Customizing Finalize Methods.
-        protected virtual void Dispose( [MarshalAs(UnmanagedType.U1)] bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
             // Disposed or finalized, the native core is released; the wrapper holds nothing
             // managed of its own to release only when disposing.

@@ -296,7 +296,7 @@ namespace GarteTro.Models
             System.Drawing.Rectangle printRectangle = new System.Drawing.Rectangle(e.MarginBounds.X, e.MarginBounds.Y, (int)RenderedBitmap.Width, (int)RenderedBitmap.Height);
             if (printRectangle.Width > e.MarginBounds.Width)
             {
-                double scale = (double)e.MarginBounds.Width / (double)printRectangle.Width;
+                double scale = (double)e.MarginBounds.Width / printRectangle.Width;
                 printRectangle.Width = (int)(printRectangle.Width * scale);
                 printRectangle.Height = (int)(printRectangle.Height * scale);
             }
@@ -304,7 +304,7 @@ namespace GarteTro.Models
             // scales by 0.40625 to 650x487, and this check then changes nothing.
             if (printRectangle.Height > e.MarginBounds.Height)
             {
-                double scale = (double)e.MarginBounds.Height / (double)printRectangle.Height;
+                double scale = (double)e.MarginBounds.Height / printRectangle.Height;
                 printRectangle.Width = (int)(printRectangle.Width * scale);
                 printRectangle.Height = (int)(printRectangle.Height * scale);
             }
