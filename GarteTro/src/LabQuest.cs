@@ -72,7 +72,7 @@ namespace GarteTro
             mIPAddress = theIPAddress;
             // A null, blank or "0" port becomes "5900", so mPortString is never empty after
             // construction.
-            if (string.IsNullOrWhiteSpace(thePort) || string.IsNullOrEmpty(thePort) || thePort == "0")
+            if (string.IsNullOrWhiteSpace(thePort) || thePort == "0")
             {
                 // Migrate missing or zero ports to the default port.
                 thePort = "5900";

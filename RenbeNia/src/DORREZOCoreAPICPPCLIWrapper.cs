@@ -68,15 +68,12 @@ namespace RenbeNia
             {
                 byteArray = new byte[length];
                 index = 0;
-                if (0 < length)
+                do
                 {
-                    do
-                    {
-                        byteArray[index] = thePixels[index];
-                        index++;
-                    }
-                    while (index < length);
+                    byteArray[index] = thePixels[index];
+                    index++;
                 }
+                while (index < length);
             }
             else
             {

@@ -498,7 +498,7 @@ namespace GarteTro.Models {
 
         public void HandleFrameBufferPartialUpdate(FrameBufferPartialUpdateArgs theArgs) {
             if (theArgs != null) {
-                if (theArgs.PixelData != null && theArgs.PixelData != null && theArgs.Width != 0 && theArgs.Height != 0) {
+                if (theArgs.PixelData != null && theArgs.Width != 0 && theArgs.Height != 0) {
                     SUpdateDeviceData updateFrameStruct = new SUpdateDeviceData(theArgs.PixelData, theArgs.TargetX, theArgs.TargetY, theArgs.Width, theArgs.Height, theArgs.DeviceID);
                     UpdatePresentationPane(updateFrameStruct);
                 }
