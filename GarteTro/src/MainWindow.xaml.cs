@@ -187,104 +187,87 @@ namespace GarteTro
 
         public MainWindow()
         {
-            try
+            this.InitializeComponent();
+
+            // The window is its own binding source for WindowTitle, EditMode, NoDevicesWarning
+            // and the other bound properties.
+            DataContext = this;
+
+            // Until something is presented, snapshots come from the whole window.
+            mCurrentShareableScreen = this;
+
+            // Pass command line args to mConnectionModel
+            List<string> sCommandLineArgsList = new List<string>(((App)App.Current).mCommandLineArgsList);
+            // Slip in hidden command-line option.
+            sCommandLineArgsList.Add("-showip");
+            // The settings value follows "-showip" as its argument. The list is a copy, so
+            // App's own list is unchanged.
+            sCommandLineArgsList.Add(GarteTro.Properties.Settings.Default.showip);
+            // The core fetches the latest-version document from this setting's address.
+            sCommandLineArgsList.Add("-newVersionUri");
+            sCommandLineArgsList.Add(GarteTro.Properties.Settings.Default.newVersionUri);
+            mMyLabSettings = MyLabSettings.Instance;
+
+            // Setup The DataModel Containing Our List Of Devices Discovered So Far
+            mMyLabModel = new GarteTro.Models.MyLabModel();
+            mDiscoveryListModel = new GarteTro.Models.DiscoveryListModel();
+
+            // Create Instance Of Our Interface-To-DORREZO-Connection
+            mConnectionModel = new GarteTro.Models.DORREZOConnectionModel(sCommandLineArgsList, this, mMyLabSettings, mMyLabModel, mDiscoveryListModel);
+
+            // Setup Our ViewModel
+            mDiscoveryListViewModel = new DiscoveryListViewModel(mDiscoveryListModel);
+            mMyLabListViewModel = new MyLabListViewModel(mMyLabModel);
+            // Relays the list's property changes (EditMode among them) so bindings on this
+            // window refresh.
+            MyLabListView.PropertyChanged += OnPropertyChanged;
+            MyLabListView.OnMyLabListChanged += mConnectionModel.MyLabListView_OnMyLabListChanged;
+            MyLabListView.OnMyLabListChanged += MyLabListView_OnMyLabListChanged;
+            MyLabListView.ContainingScrollViewer = MyLabListViewScrollContainer;
+
+            // An empty view model, so ShowNextPrevButtons and GoBack_Click have something to
+            // read before any presentation.
+            mMultiPresentViewModel = new MultiPresentViewModel(null);
+
+            // Bind our ViewModel To Our View
+            AvailableDevicesListBox.DataContext = mDiscoveryListViewModel;
+            MyLabListView.DataContext = mMyLabListViewModel;
+            mMultiPresentView.DataContext = mMultiPresentViewModel;
+
+            // Create AboutViewerWindow
+            mAboutDlg = new AboutDlg(mConnectionModel);
+
+            // Tell Our Connection Model To Hook Up To Its Events
+            mConnectionModel.OnVersionCheckResponse += new DORREZOConnectionModel.VersionCheckResponseHandler(mAboutDlg.HandleVersionCheckResponse);
+
+            // The version-check response goes to mAboutDlg, so its handler is subscribed above
+            // before the check starts.
+            mConnectionModel.LatestVersionCheck();
+
+            // Refreshes the "No devices found" hint whenever the discovery list changes.
+            mDiscoveryListViewModel.DiscoveryListItems.CollectionChanged += (sender, e) => { this.OnPropertyChanged("NoDevicesWarning"); };
+            
+            // Form the Operating System Version string, concatenating all of the Major and Minor numbers.  (Supply this info to other functions like Customer Support.)
+            OSVersionUtilities OSVersionUtilitiesObj = new OSVersionUtilities();
+            int IOperatingSystemVersionMajorNumber; // e.g. Windows 8.1 would be 6 here.
+            int IOperatingSystemVersionMinorNumber; // e.g. Windows 8.1 would be 3 here. 
+            OSVersionUtilities.GetOSMajorMinorNumbers( out IOperatingSystemVersionMajorNumber , out IOperatingSystemVersionMinorNumber ); // Get the OS version number components
+            
+            string appVersion = FileVersionInfo.GetVersionInfo( Assembly.GetExecutingAssembly().Location ).FileVersion;
+            if (!string.IsNullOrWhiteSpace(appVersion))
             {
-                this.InitializeComponent();
+                int pointIndex = appVersion.LastIndexOf('.');
+                string ViewerBuildNumber = appVersion.Substring(pointIndex + 1);
+                string ViewerVersionNumber = appVersion.Substring(0, pointIndex);
+                mAboutDlg.ViewerVersion = ViewerVersionNumber;
+                mAboutDlg.ViewerBuild = ViewerBuildNumber;
+                mAboutDlg.FormVersionDisplayText(appVersion);
+                mConnectionModel.SetAssemblyVersion(mAboutDlg.ViewerVersion, mAboutDlg.ViewerBuild, IOperatingSystemVersionMajorNumber, IOperatingSystemVersionMinorNumber);
             }
-            catch (Exception)
-            {
-                // Without its named controls the setup below fails on null; the markup's own
-                // error is the one to report.
-                throw;
-            }
-            try
-            {
-                // The window is its own binding source for WindowTitle, EditMode, NoDevicesWarning
-                // and the other bound properties.
-                DataContext = this;
 
-                // Until something is presented, snapshots come from the whole window.
-                mCurrentShareableScreen = this;
-
-                // Pass command line args to mConnectionModel
-                List<string> sCommandLineArgsList = new List<string>(((App)App.Current).mCommandLineArgsList);
-                // Slip in hidden command-line option.
-                sCommandLineArgsList.Add("-showip");
-                // The settings value follows "-showip" as its argument. The list is a copy, so
-                // App's own list is unchanged.
-                sCommandLineArgsList.Add(GarteTro.Properties.Settings.Default.showip);
-                // The core fetches the latest-version document from this setting's address.
-                sCommandLineArgsList.Add("-newVersionUri");
-                sCommandLineArgsList.Add(GarteTro.Properties.Settings.Default.newVersionUri);
-                mMyLabSettings = MyLabSettings.Instance;
-
-                // Setup The DataModel Containing Our List Of Devices Discovered So Far
-                mMyLabModel = new GarteTro.Models.MyLabModel();
-                mDiscoveryListModel = new GarteTro.Models.DiscoveryListModel();
-
-                // Create Instance Of Our Interface-To-DORREZO-Connection
-                mConnectionModel = new GarteTro.Models.DORREZOConnectionModel(sCommandLineArgsList, this, mMyLabSettings, mMyLabModel, mDiscoveryListModel);
-
-                // Setup Our ViewModel
-                mDiscoveryListViewModel = new DiscoveryListViewModel(mDiscoveryListModel);
-                mMyLabListViewModel = new MyLabListViewModel(mMyLabModel);
-                // Relays the list's property changes (EditMode among them) so bindings on this
-                // window refresh.
-                MyLabListView.PropertyChanged += OnPropertyChanged;
-                MyLabListView.OnMyLabListChanged += mConnectionModel.MyLabListView_OnMyLabListChanged;
-                MyLabListView.OnMyLabListChanged += MyLabListView_OnMyLabListChanged;
-                MyLabListView.ContainingScrollViewer = MyLabListViewScrollContainer;
-
-                // An empty view model, so ShowNextPrevButtons and GoBack_Click have something to
-                // read before any presentation.
-                mMultiPresentViewModel = new MultiPresentViewModel(null);
-
-                // Bind our ViewModel To Our View
-                AvailableDevicesListBox.DataContext = mDiscoveryListViewModel;
-                MyLabListView.DataContext = mMyLabListViewModel;
-                mMultiPresentView.DataContext = mMultiPresentViewModel;
-
-                // Create AboutViewerWindow
-                mAboutDlg = new AboutDlg(mConnectionModel);
-
-                // Tell Our Connection Model To Hook Up To Its Events
-                mConnectionModel.OnVersionCheckResponse += new DORREZOConnectionModel.VersionCheckResponseHandler(mAboutDlg.HandleVersionCheckResponse);
-
-                // The version-check response goes to mAboutDlg, so its handler is subscribed above
-                // before the check starts.
-                mConnectionModel.LatestVersionCheck();
-
-                // Refreshes the "No devices found" hint whenever the discovery list changes.
-                mDiscoveryListViewModel.DiscoveryListItems.CollectionChanged += (sender, e) => { this.OnPropertyChanged("NoDevicesWarning"); };
-                
-                // Form the Operating System Version string, concatenating all of the Major and Minor numbers.  (Supply this info to other functions like Customer Support.)
-                OSVersionUtilities OSVersionUtilitiesObj = new OSVersionUtilities();
-                int IOperatingSystemVersionMajorNumber; // e.g. Windows 8.1 would be 6 here.
-                int IOperatingSystemVersionMinorNumber; // e.g. Windows 8.1 would be 3 here. 
-                OSVersionUtilities.GetOSMajorMinorNumbers( out IOperatingSystemVersionMajorNumber , out IOperatingSystemVersionMinorNumber ); // Get the OS version number components
-                
-                string appVersion = FileVersionInfo.GetVersionInfo( Assembly.GetExecutingAssembly().Location ).FileVersion;
-                if ((null != appVersion) && (!string.IsNullOrEmpty(appVersion) && !string.IsNullOrWhiteSpace(appVersion)))
-                {
-                    int pointIndex = appVersion.LastIndexOf('.');
-                    string ViewerBuildNumber = appVersion.Substring(pointIndex + 1);
-                    string ViewerVersionNumber = appVersion.Substring(0, pointIndex);
-                    mAboutDlg.ViewerVersion = ViewerVersionNumber;
-                    mAboutDlg.ViewerBuild = ViewerBuildNumber;
-                    mAboutDlg.FormVersionDisplayText(appVersion);
-                    mConnectionModel.SetAssemblyVersion(mAboutDlg.ViewerVersion, mAboutDlg.ViewerBuild, IOperatingSystemVersionMajorNumber, IOperatingSystemVersionMinorNumber);
-                }
-
-                // Unsubscribed in ViewerWindow_Closing, because a static event would otherwise
-                // keep this window referenced.
-                SystemEvents.PowerModeChanged += HandlePowerModeChange;
-            }
-            catch (System.Exception)
-            {
-                // Dropped, the failure would leave the models null for every later handler; it
-                // is passed on with its real cause.
-                throw;
-            }
+            // Unsubscribed in ViewerWindow_Closing, because a static event would otherwise
+            // keep this window referenced.
+            SystemEvents.PowerModeChanged += HandlePowerModeChange;
 
             // After an item is added, the lab list scrolls to the bottom so the new entry shows.
             MyLabListView.OnMyLabListAdded += MyLabListView_OnMyLabListAdded;
