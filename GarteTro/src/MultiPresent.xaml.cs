@@ -33,14 +33,7 @@ namespace GarteTro
         }
         private MultiPresentViewModel mDataContext
         {
-            get
-            {
-                if (this.DataContext is MultiPresentViewModel)
-                {
-                    return (MultiPresentViewModel)this.DataContext;
-                }
-                else { return null; }
-            }
+            get { return this.DataContext as MultiPresentViewModel; }
         }
 
         private LabQuestControl mLastFocusedDevice;

@@ -28,8 +28,7 @@ namespace GarteTro
             if (hostname.Contains(" #"))
             {
                 int endIndex = hostname.IndexOf(" #");
-                string cleanHost = hostname.Substring(0, endIndex);
-                return cleanHost;
+                return hostname.Substring(0, endIndex);
             }
             else
             {
@@ -51,9 +50,7 @@ namespace GarteTro
             // rules. Both arguments must be non-null.
             string leftCap = CleanHostname(left).ToLower();
             string rightCap = CleanHostname(right).ToLower();
-            bool result = leftCap.Equals(rightCap);
-
-            return result;
+            return leftCap.Equals(rightCap);
         }
 
         /// <summary>
@@ -74,8 +71,7 @@ namespace GarteTro
             // work area gives a position before its edge.
             double posx = SystemParameters.WorkArea.Left + (workAreaWidth - inputWidth) / 2.0;
             double posy = SystemParameters.WorkArea.Top + (workAreaHeight - inputHeight) / 2.0;
-            Rect resultRect = new Rect(posx, posy, inputWidth, inputHeight);
-            return resultRect;
+            return new Rect(posx, posy, inputWidth, inputHeight);
         }
 
         /// <summary>

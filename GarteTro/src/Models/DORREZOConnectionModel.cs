@@ -957,8 +957,6 @@ namespace GarteTro.Models {
             // Stride of the update rectangle. A 100-pixel-wide rectangle needs 100*32/8 = 400
             // bytes per row.
             int updateStride = (widthUpdateRect * PixelFormats.Bgr32.BitsPerPixel) / 8;
-            int updateOffsetX = destX;
-            int updateOffsetY = destY;
             
             Int32Rect updateRect = new Int32Rect(0, 0, widthUpdateRect, heightUpdateRect);
             // screen fuzz because in pipeline to update LQ core may be queued up a bunch of stuff set for full VT 150% during transition back to 100%
@@ -971,7 +969,7 @@ namespace GarteTro.Models {
             // A rectangle that still falls outside the bitmap at its offset makes WritePixels
             // throw. That frame is skipped and the bitmap is returned as it was.
             try {
-                presentationBitmap.WritePixels(updateRect, updateDataArray, updateStride, updateOffsetX, updateOffsetY);
+                presentationBitmap.WritePixels(updateRect, updateDataArray, updateStride, destX, destY);
             }
             catch (Exception) {
             }
