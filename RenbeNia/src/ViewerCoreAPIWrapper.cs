@@ -380,17 +380,3 @@ namespace RenbeNia
 #endregion
 
 }//end namespace RenbeNia
-
-namespace vc.cppcli.modopts
-{
-    //global placeholder for pointer that won't be used in the CLI.
-    internal class ThisPointer
-    {
-        public ThisPointer(){
-
-        }
-
-
-    }//end class ThisPointer
-
-}//end namespace vc.cppcli.modopts
